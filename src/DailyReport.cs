@@ -7,7 +7,7 @@ using Newtonsoft.Json;
 
 namespace CMSMobile
 {
-  public class DailyReport : EditableDatabaseItem, IHasPhotosItem
+  public class DailyReport : EditablePhotosItem
   {
     public DailyReport()
     {
@@ -15,13 +15,6 @@ namespace CMSMobile
       WorkItems = new List<WorkItem>();
       MachineOperations = new List<MachineOperation>();
       MaterialDeliveries = new List<MaterialDelivery>();
-      Photos = new ObservableCollection<int>();
-      // Every add, remove or clear on Photos raises a change for PhotoIDs, so the stored string
-      // stays in step with the collection.
-      Photos.CollectionChanged += (sender, e) =>
-      {
-        OnPropertyChanged(nameof(PhotoIDs));
-      }; ;
     }
 
     private DateTime day;
@@ -273,47 +266,6 @@ namespace CMSMobile
     public List<MachineOperation> MachineOperations { get; set; }
     [Ignore]
     public List<MaterialDelivery> MaterialDeliveries { get; set; }
-    /// <summary>
-    /// Photos has no setter, so the collection and its change handler last for the life of the
-    /// object; only PhotoIDs reaches storage.
-    /// </summary>
-    [Ignore]
-    public ObservableCollection<int> Photos { get; }
-
-    #region Photos
-
-    /// <summary>
-    /// The comma-joined form of Photos, kept out of JSON, e.g. photos 4, 9, 12 give "4,9,12".
-    /// </summary>
-    [JsonIgnore]
-    internal string PhotoIDs
-    {
-      get => string.Join(",", Photos);
-      set
-      {
-        // Clearing first makes the setter replace the list, never append to it.
-        Photos.Clear();
-        if (value != null)
-        {
-          // Empty entries are dropped, so ",5,,7," gives 5 and 7, and an empty string leaves
-          // Photos empty.
-          var photoIDs = value.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
-          if (photoIDs != null)
-          {
-            foreach (var photoID in photoIDs)
-            {
-              // Entries that are not whole numbers are skipped, and repeats are kept once, so
-              // "3,x,3" gives just 3.
-              if (int.TryParse(photoID, out int i) && !Photos.Contains(i))
-              {
-                Photos.Add(i);
-              }
-            }
-          }
-        }
-      }
-    }
-    #endregion
 
     /// <summary>
     /// The date alone names the report in lists and pickers.

@@ -1,11 +1,9 @@
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
-using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Xamarin.Forms.Xaml;
 
 namespace CMSMobile
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DailyReportView : TabbedPage
     {
         /// <summary>

@@ -1,20 +1,11 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using CMSMobile.Helpers;
-using CMSMobile.Model;
-using CMSMobile.SQLite;
-using CMSMobile.Views;
 
 namespace CMSMobile
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DailyReportView : TabbedPage
     {
-        public DailyReportView()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Expression-bodied property: each read builds a new DataTemplate, and the template calls
         /// CreateReportItemCell once per cell it realizes, so no views are shared between rows.

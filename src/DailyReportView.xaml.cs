@@ -1,9 +1,4 @@
 using CMSMobile.Helpers.Tools;
-using CMSMobile.Models;
-using CMSMobile.Services;
-using CMSMobile.Services.Reports;
-using CMSMobile.ViewModel;
-using CMSMobile.ViewModel.DailyReports;
 using Newtonsoft.Json;
 using System;
 using System.Text;
@@ -25,6 +20,10 @@ namespace CMSMobile
             try
             {
                 InitializeComponent();
+                listViewWorkers.ItemTemplate = new DataTemplate(new CompanyStaffTemplate().LoadDataTemplate);
+                listViewWorkItems.ItemTemplate = CreateDailyReportItemTemplate();
+                listViewMachineOperations.ItemTemplate = CreateEquipmentItemTemplate();
+                listViewMaterialDeliveries.ItemTemplate = ReportItemTemplate;
             }
             catch (Exception ex)
             {

@@ -1,5 +1,3 @@
-using CMSMobile.ViewModel;
-using CMSMobileBusinessLogic.DataService;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,7 +1,5 @@
-using CMSMobile.Logic.ViewModel;
 using CMSMobile.Helpers.Tools;
 using Xamarin.Forms;
-using CMSMobile.Additionals;
 
 namespace CMSMobile
 {

@@ -2,7 +2,6 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using CMSMobile.Helpers.Tools;
-using CMSMobile.ViewModel.DailyReports;
 
 namespace CMSMobile
 {

@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace CMSMobile
 {
-    [XamlFilePath("View\\General\\SelectCompanyView.xaml")]
     public partial class SelectCompanyView : ContentPage
     {
         public SelectCompanyView()

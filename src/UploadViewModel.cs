@@ -5,8 +5,6 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Essentials;
 
-using CMSMobile.Constants;
-using CMSMobile.Helpers.Utils;
 using CMSMobile.Helpers.Tools;
 
 namespace CMSMobile

@@ -1,4 +1,3 @@
-using CMSMobile.Resources;
 using System.Text;
 
 namespace CMSMobile.Helpers.Controls

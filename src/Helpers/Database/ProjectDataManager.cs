@@ -1,6 +1,4 @@
-using CMSMobile.Data;
-using CMSMobile.Entities;
-using CMSMobile.Resources;
+using CMSMobile.Helpers.Tools;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,9 +1,8 @@
-using MireTia.Helpers;
-using MireTia.Helpers.Tools;
+using CMSMobile.Helpers.Tools;
 using System;
 using Xamarin.Forms;
 
-namespace MireTia
+namespace CMSMobile
 {
     public partial class InformationView : ContentPage
     {

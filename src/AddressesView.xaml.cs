@@ -1,8 +1,8 @@
 using System;
-using MireTia.Helpers.Tools;
+using CMSMobile.Helpers.Tools;
 using Xamarin.Forms;
 
-namespace MireTia
+namespace CMSMobile
 {
     public partial class AddressesView : ContentPage
     {
