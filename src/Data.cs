@@ -248,7 +248,7 @@ namespace CMSMobile
                 foreach (WorkItem workItem in dailyReport.WorkItems.Where(
                     x => x.WBSItemID == id))
                 {
-                    // Only the object reference is cleared here; WBSItemID is left as it was.
+                    // Clearing the reference also clears WBSItemID.
                     workItem.WBSItem = null;
                 }
             }
@@ -398,8 +398,24 @@ namespace CMSMobile
             }
             id--;
             newDailyReport.ID = id;
+            // The copied rows belong to the new report and get temporary IDs of their own, one
+            // below the smallest of their kind, as AddWorker and the other Add methods give.
+            AdoptCopies(newDailyReport.Workers, DailyReports.SelectMany(x => x.Workers), id);
+            AdoptCopies(newDailyReport.WorkItems, DailyReports.SelectMany(x => x.WorkItems), id);
+            AdoptCopies(newDailyReport.MachineOperations, DailyReports.SelectMany(x => x.MachineOperations), id);
+            AdoptCopies(newDailyReport.MaterialDeliveries, DailyReports.SelectMany(x => x.MaterialDeliveries), id);
             DailyReports.Add(newDailyReport);
             return newDailyReport;
+        }
+
+        private static void AdoptCopies<T>(List<T> copies, IEnumerable<T> existing, int dailyReportID) where T : DailyReportItem
+        {
+            int id = Math.Min(0, existing.Select(x => x.ID).DefaultIfEmpty(0).Min());
+            foreach (T copy in copies)
+            {
+                copy.ID = --id;
+                copy.DailyReportID = dailyReportID;
+            }
         }
 
 

@@ -113,6 +113,11 @@ namespace CMSMobile
                 }
             }
         }
+        public int DrawingTypeIndex
+        {
+            get { return DrawingTypes.IndexOf(SelectedDrawingType); }
+            set { SelectedDrawingType = value < 0 ? null : DrawingTypes[value]; }
+        }
         public List<PickerItemBase> DrawingKinds { get; }
         public PickerItemBase SelectedDrawingKind
         {
@@ -127,6 +132,11 @@ namespace CMSMobile
                     Search();
                 }
             }
+        }
+        public int DrawingKindIndex
+        {
+            get { return DrawingKinds.IndexOf(SelectedDrawingKind); }
+            set { SelectedDrawingKind = value < 0 ? null : DrawingKinds[value]; }
         }
 
         // Commands

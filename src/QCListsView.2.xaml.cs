@@ -23,14 +23,12 @@ namespace CMSMobile
 
         protected override void OnAppearing()
         {
-            // Subscribe is given the list view while Unsubscribe is given the page, so any rule
-            // tying the two together lives in the unshown helpers.
-            this.Subscribe<QCListsViewModel, QCItem>(this.listViewQCLists);
+            this.Subscribe<QCListsViewModel, QCList>(this.listViewQCLists);
             base.OnAppearing();
         }
         protected override void OnDisappearing()
         {
-            this.Unsubscribe<QCListsViewModel, QCItem>(this);
+            this.Unsubscribe<QCListsViewModel, QCList>();
             base.OnDisappearing();
         }
     }

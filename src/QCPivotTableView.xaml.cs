@@ -189,6 +189,8 @@ namespace CMSMobile
         private void RemoveItem(QCItem item)
         {
             var control = MainGrid.Children.OfType<MyContentView>().FirstOrDefault(x => x.Tag == item);
+            if (control != null)
+                MainGrid.Children.Remove(control);
         }
 
         /// <summary>
@@ -196,7 +198,7 @@ namespace CMSMobile
         /// </summary>
         private MyContentView GetItemControl(QCItem item)
         {
-            var contentView = new MyContentView();
+            var contentView = new MyContentView { Tag = item };
             // A single tap passes the cell itself, so the handler can read its QCItem.
             contentView.GestureRecognizers.Add(new TapGestureRecognizer()
             {
@@ -290,11 +292,13 @@ namespace CMSMobile
         private void RemoveColumnHeader(string check)
         {
             var control = ColumnHeaderGrid.Children.OfType<MyContentView>().FirstOrDefault(x => x.Tag.ToString() == check);
+            if (control != null)
+                ColumnHeaderGrid.Children.Remove(control);
         }
 
         private MyContentView GetColumnControl(string check)
         {
-            var contentView = new MyContentView();
+            var contentView = new MyContentView { Tag = check };
             contentView.GestureRecognizers.Add(new TapGestureRecognizer()
             {
                 Command = new Command(x => ColumnHeader_Tab(x)),
@@ -313,7 +317,7 @@ namespace CMSMobile
                 Margin = new Thickness(2),
                 HorizontalTextAlignment = TextAlignment.Center,
                 VerticalTextAlignment = TextAlignment.End,
-                FontSize = (double)Resources["SmallFontSize"]
+                FontSize = (double)Application.Current.Resources["SmallFontSize"]
             };
 
             contentView.Content = label;
@@ -363,6 +367,8 @@ namespace CMSMobile
         private void RemoveRowHeader(Tuple<WBSItem, string> location)
         {
             var control = RowHeaderGrid.Children.OfType<MyContentView>().FirstOrDefault(x => (x.Tag as Tuple<WBSItem, string>).Item1 == location.Item1 && (x.Tag as Tuple<WBSItem, string>).Item2 == location.Item2);
+            if (control != null)
+                RowHeaderGrid.Children.Remove(control);
         }
 
         /// <summary>
@@ -371,7 +377,7 @@ namespace CMSMobile
         /// </summary>
         private MyContentView GetRowControl(Tuple<WBSItem, string> location)
         {
-            var contentView = new MyContentView();
+            var contentView = new MyContentView { Tag = location };
             contentView.GestureRecognizers.Add(new TapGestureRecognizer()
             {
                 Command = new Command(x => RowHeader_Tab(x)),
@@ -389,7 +395,7 @@ namespace CMSMobile
                 LineBreakMode = LineBreakMode.WordWrap,
                 Margin = new Thickness(2),
                 HorizontalTextAlignment = TextAlignment.End,
-                FontSize = (double)Resources["SmallFontSize"]
+                FontSize = (double)Application.Current.Resources["SmallFontSize"]
             };
 
             var label2 = new Label()
@@ -397,7 +403,7 @@ namespace CMSMobile
                 LineBreakMode = LineBreakMode.WordWrap,
                 Margin = new Thickness(2),
                 HorizontalTextAlignment = TextAlignment.End,
-                FontSize = (double)Resources["SmallFontSize"]
+                FontSize = (double)Application.Current.Resources["SmallFontSize"]
             };
 
             var stackLayout = new StackLayout()

@@ -115,7 +115,7 @@ IResult Cms(HttpRequest request, string action, string? id, byte[] body)
     JsonObject? item = null;
     if (request.Method != "DELETE")
     {
-        item = JsonNode.Parse(body)?.AsObject();
+        item = body.Length == 0 ? null : JsonNode.Parse(body)?.AsObject();
         if (item == null)
             return Error(400, "The request has no item.");
         item.Remove("ObjectState");

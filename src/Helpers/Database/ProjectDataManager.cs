@@ -396,7 +396,7 @@ namespace CMSMobile.Helpers.Database
 				{
 					if (drawing.GUID != null)
 					{
-						if (Globals.Instance.Tools.FileExists(Settings.FilePath + drawing.GUID.Value.ToString()))
+						if (Globals.Instance.Tools.FileExists(Settings.FilePath + drawing.FileName))
 						{
 							Globals.Instance.Tools.DeleteFile(Settings.FilePath + drawing.FileName);
 						}
