@@ -23,12 +23,7 @@ namespace CMSMobile
         public Company Company
         {
             get => company;
-            set
-            {
-                company = value;
-                CompanyID = value?.ID;
-                OnPropertyChanged(nameof(Company));
-            }
+            set => SetReference(ref company, value, id => CompanyID = id, nameof(Company));
         }
     }
 }

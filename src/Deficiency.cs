@@ -40,12 +40,7 @@ namespace CMSMobile
         public DeficiencyStatus Status
         {
             get => status;
-            set
-            {
-                status = value;
-                StatusID = value?.ID;
-                OnPropertyChanged(nameof(Status));
-            }
+            set => SetReference(ref status, value, id => StatusID = id, nameof(Status));
         }
 
         public int? DeficiencyTypeID { get => deficiencyTypeID; set => SetProperty(ref deficiencyTypeID, value, nameof(DeficiencyTypeID)); }
@@ -54,12 +49,7 @@ namespace CMSMobile
         public DeficiencyType DeficiencyType
         {
             get => deficiencyType;
-            set
-            {
-                deficiencyType = value;
-                DeficiencyTypeID = value?.ID;
-                OnPropertyChanged(nameof(DeficiencyType));
-            }
+            set => SetReference(ref deficiencyType, value, id => DeficiencyTypeID = id, nameof(DeficiencyType));
         }
 
         public int? WBSItemID { get => wbsItemID; set => SetProperty(ref wbsItemID, value, nameof(WBSItemID)); }
@@ -68,12 +58,7 @@ namespace CMSMobile
         public WBSItem WBSItem
         {
             get => wbsItem;
-            set
-            {
-                wbsItem = value;
-                WBSItemID = value?.ID;
-                OnPropertyChanged(nameof(WBSItem));
-            }
+            set => SetReference(ref wbsItem, value, id => WBSItemID = id, nameof(WBSItem));
         }
 
         /// <summary>

@@ -23,12 +23,7 @@ namespace CMSMobile
         public Company Company
         {
             get => company;
-            set
-            {
-                company = value;
-                CompanyID = value?.ID;
-                OnPropertyChanged(nameof(Company));
-            }
+            set => SetReference(ref company, value, id => CompanyID = id, nameof(Company));
         }
 
         public int? StatusID { get => statusID; set => SetProperty(ref statusID, value, nameof(StatusID)); }
@@ -37,12 +32,7 @@ namespace CMSMobile
         public DeficiencyStatus Status
         {
             get => status;
-            set
-            {
-                status = value;
-                StatusID = value?.ID;
-                OnPropertyChanged(nameof(Status));
-            }
+            set => SetReference(ref status, value, id => StatusID = id, nameof(Status));
         }
 
         public DateTime? Deadline { get => deadline; set => SetProperty(ref deadline, value, nameof(Deadline)); }

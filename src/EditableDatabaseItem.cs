@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -68,6 +69,17 @@ namespace CMSMobile
                 field = value;
                 OnPropertyChanged(propertyName);
             }
+        }
+
+        /// <summary>
+        /// Sets a navigation property together with its foreign key, so that what is stored and
+        /// uploaded is the ID of the item referred to.
+        /// </summary>
+        protected void SetReference<T>(ref T field, T value, Action<int?> setID, string propertyName) where T : DatabaseItem
+        {
+            field = value;
+            setID(value?.ID);
+            OnPropertyChanged(propertyName);
         }
     }
 }

@@ -23,12 +23,7 @@ namespace CMSMobile
         public Machine Machine
         {
             get => machine;
-            set
-            {
-                machine = value;
-                MachineID = value?.ID;
-                OnPropertyChanged(nameof(Machine));
-            }
+            set => SetReference(ref machine, value, id => MachineID = id, nameof(Machine));
         }
     }
 }

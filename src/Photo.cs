@@ -39,12 +39,7 @@ namespace CMSMobile
         public Employee PhotoTakenBy
         {
             get => photoTakenBy;
-            set
-            {
-                photoTakenBy = value;
-                PhotoTakenByID = value?.ID;
-                OnPropertyChanged(nameof(PhotoTakenBy));
-            }
+            set => SetReference(ref photoTakenBy, value, id => PhotoTakenByID = id, nameof(PhotoTakenBy));
         }
 
         public int? WBSItemID { get => wbsItemID; set => SetProperty(ref wbsItemID, value, nameof(WBSItemID)); }
@@ -53,12 +48,7 @@ namespace CMSMobile
         public WBSItem WBSItem
         {
             get => wbsItem;
-            set
-            {
-                wbsItem = value;
-                WBSItemID = value?.ID;
-                OnPropertyChanged(nameof(WBSItem));
-            }
+            set => SetReference(ref wbsItem, value, id => WBSItemID = id, nameof(WBSItem));
         }
 
         public override string ToString()

@@ -35,12 +35,7 @@ namespace CMSMobile
         public QCPhase QCPhase
         {
             get => qcPhase;
-            set
-            {
-                qcPhase = value;
-                QCPhaseID = value?.ID;
-                OnPropertyChanged(nameof(QCPhase));
-            }
+            set => SetReference(ref qcPhase, value, id => QCPhaseID = id, nameof(QCPhase));
         }
 
         public int? QCTradeID { get => qcTradeID; set => SetProperty(ref qcTradeID, value, nameof(QCTradeID)); }
@@ -49,12 +44,7 @@ namespace CMSMobile
         public QCTrade QCTrade
         {
             get => qcTrade;
-            set
-            {
-                qcTrade = value;
-                QCTradeID = value?.ID;
-                OnPropertyChanged(nameof(QCTrade));
-            }
+            set => SetReference(ref qcTrade, value, id => QCTradeID = id, nameof(QCTrade));
         }
 
         /// <summary>

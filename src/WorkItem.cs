@@ -23,12 +23,7 @@ namespace CMSMobile
         public WBSItem WBSItem
         {
             get => wbsItem;
-            set
-            {
-                wbsItem = value;
-                WBSItemID = value?.ID;
-                OnPropertyChanged(nameof(WBSItem));
-            }
+            set => SetReference(ref wbsItem, value, id => WBSItemID = id, nameof(WBSItem));
         }
     }
 }
