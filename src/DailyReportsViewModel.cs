@@ -196,7 +196,7 @@ namespace CMSMobile
                 {
                     if (r.Day == vm.SelectedDate.Date)
                     {
-                        this.DisplayError(Localize.GetString("DailyReportExists"));
+                        vm.DisplayError(Localize.GetString("DailyReportExists"));
 
                         return;
                     }
@@ -249,7 +249,7 @@ namespace CMSMobile
                     if (r.Day == vm.SelectedDate.Date)
                     {
 
-                        this.DisplayError(Localize.GetString("DailyReportExists"));
+                        vm.DisplayError(Localize.GetString("DailyReportExists"));
 
                         return;
                     }

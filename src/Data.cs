@@ -217,8 +217,8 @@ namespace CMSMobile
         /// <param name="id"></param>
         public void DeleteWBSItem(int id)
         {
-            // The lookup searches only the top-level WBSItems list.
-            var wbsItem = WBSItems.FirstOrDefault(x => x.ID == id);
+            // The lookup searches the whole tree, so sub-items are found as well.
+            var wbsItem = FindWBSItem(id);
             if (wbsItem != null)
             {
                 // Items still in Added state were never synced, so they are simply dropped. Items
@@ -1054,8 +1054,9 @@ namespace CMSMobile
         }
 
         /// <summary>
-        /// True when any daily report, deficiency or photo, or any child entry of a report or any
-        /// deficiency causer, is not Unchanged. Machines, WBS items and QC lists are not checked.
+        /// True when any daily report, deficiency, photo or QC list, or any child entry of a report,
+        /// any deficiency causer or QC item, is not Unchanged. Machines and WBS items are not
+        /// checked.
         /// </summary>
         public bool SynchronizationRequired
         {
@@ -1116,6 +1117,18 @@ namespace CMSMobile
                         if (deficiency.DeficiencyCausers != null)
                         {
                             if (deficiency.DeficiencyCausers.Any(x => x.ObjectState != ObjectState.Unchanged)) return true;
+                        }
+                    }
+                }
+
+                if (QCLists != null)
+                {
+                    foreach (var qcList in QCLists)
+                    {
+                        if (qcList.ObjectState != ObjectState.Unchanged) return true;
+                        if (qcList.QCItems != null)
+                        {
+                            if (qcList.QCItems.Any(x => x.ObjectState != ObjectState.Unchanged)) return true;
                         }
                     }
                 }

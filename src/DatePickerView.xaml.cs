@@ -1,4 +1,5 @@
 using System;
+using CMSMobile.Helpers.Tools;
 using Xamarin.Forms.Xaml;
 
 namespace CMSMobile
@@ -18,6 +19,18 @@ namespace CMSMobile
                 // completes.
                 _ = DisplayAlert(Localize.GetString("Error"), ex.Message, Localize.GetString("OK"));
             }
+        }
+
+        protected override void OnAppearing()
+        {
+            this.Subscribe<DatePickerViewModel>();
+            base.OnAppearing();
+        }
+
+        protected override void OnDisappearing()
+        {
+            this.Unsubscribe<DatePickerViewModel>();
+            base.OnDisappearing();
         }
     }
 }

@@ -157,9 +157,11 @@ namespace CMSMobile
 
 		private void ClearWBSItemCommandExecute()
 		{
-			// Only reloads the list from data; the selection is left as it was.
+			// Reloads the list from data and clears the selection, so the next item added is a
+			// top-level one.
 			wbsItems = null;
 			OnPropertyChanged("WBSItems");
+			SelectedWBSItem = null;
 		}
 
 		private bool ClearWBSItemCommandCanExecute => SelectedWBSItem != null;

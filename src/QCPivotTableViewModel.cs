@@ -61,9 +61,20 @@ namespace CMSMobile
                 }
             };
 
-            // Unlike the list screen, this copy includes items already marked Deleted, so their
-            // rows and checks also appear.
-            items = new ObservableCollection<QCItem>(qcList.QCItems);
+            // As on the list screen, items already marked Deleted are left out, so removed rows
+            // and checks stay away.
+            items = new ObservableCollection<QCItem>(qcList.QCItems.Where(x => x.ObjectState != ObjectState.Deleted));
+            // An edit in a cell, row or column marks an existing item Modified, by the same rule.
+            foreach (var item in items)
+            {
+                item.PropertyChanged += (sender, e) =>
+                {
+                    if (sender is IEditableDatabaseItem edi && edi.ObjectState != ObjectState.New && edi.ObjectState != ObjectState.Deleted)
+                    {
+                        edi.ObjectState = ObjectState.Modified;
+                    }
+                };
+            }
             // Reading Locations builds the lazy list, unsorted and in item order; this loop then
             // finds every pair already present and adds nothing, so rows keep item order rather
             // than FullName order.
@@ -269,7 +280,7 @@ namespace CMSMobile
                 // no half-built row is left.
                 if (Locations.Any(x => x.Item1.ID == vm.SelectedWBSItem.ID && x.Item2 == vm.Location))
                 {
-                    this.DisplayMessage(Localize.GetString("ItemAlreadyAdded"));
+                    vm.DisplayMessage(Localize.GetString("ItemAlreadyAdded"));
                     return;
                 }
 
@@ -345,7 +356,7 @@ namespace CMSMobile
             {
                 if (Locations.Any(x => x.Item1.ID == vm.SelectedWBSItem.ID && x.Item2 == vm.Location))
                 {
-                    this.DisplayMessage(Localize.GetString("ItemAlreadyAdded"));
+                    vm.DisplayMessage(Localize.GetString("ItemAlreadyAdded"));
                     return;
                 }
 
@@ -379,7 +390,7 @@ namespace CMSMobile
                 // case-sensitive.
                 if (Checks.Contains(vm.Text))
                 {
-                    this.DisplayMessage(Localize.GetString("ItemAlreadyAdded"));
+                    vm.DisplayMessage(Localize.GetString("ItemAlreadyAdded"));
                     return;
                 }
 
@@ -450,7 +461,7 @@ namespace CMSMobile
             {
                 if (Checks.Contains(vm.Text))
                 {
-                    this.DisplayMessage(Localize.GetString("ItemAlreadyAdded"));
+                    vm.DisplayMessage(Localize.GetString("ItemAlreadyAdded"));
                     return;
                 }
 

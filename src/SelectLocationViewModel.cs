@@ -24,14 +24,13 @@ namespace CMSMobile
         public SelectLocationViewModel(WBSItem item, string location)
         {
             data = Globals.Instance.Data;
-            // Both setters call OKCommand.ChangeCanExecute, which is still null here, so a
-            // non-null item or a location different from null would throw before the command
-            // exists.
-            SelectedWBSItem = item;
-            Location = location;
 
+            // The commands come first: both setters call OKCommand.ChangeCanExecute.
             OKCommand = new Command(param => OKCommandExecute(), param => OKCommandCanExecute);
             CancelCommand = new Command(param => CancelCommandExecute());
+
+            SelectedWBSItem = item;
+            Location = location;
         }
 
         public List<WBSItem> WBSItems
@@ -40,9 +39,9 @@ namespace CMSMobile
             {
                 if (wbsItems == null)
                 {
-                    // Sorted by FullName once, on first read; later changes to data.WBSItems are
-                    // not picked up.
-                    wbsItems = data.WBSItems.OrderBy(x => x.FullName).ToList();
+                    // The whole tree, sorted by FullName once, on first read; later changes to the
+                    // WBS items are not picked up.
+                    wbsItems = data.GetAllWBSItems().OrderBy(x => x.FullName).ToList();
                 }
 
                 return wbsItems;

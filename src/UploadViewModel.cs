@@ -189,7 +189,7 @@ namespace CMSMobile
 				});
 				// Runs on the captured synchronization context so the count change notifications
 				// reach bindings on the UI thread after the save finishes, whether it succeeded or
-				// threw.
+				// threw; the page stays busy until then.
 				t.ContinueWith((task) =>
 				{
 					OnPropertyChanged(nameof(DeficienciesAdded));
@@ -204,15 +204,13 @@ namespace CMSMobile
 					OnPropertyChanged(nameof(QCListsAdded));
 					OnPropertyChanged(nameof(QCListsModified));
 					OnPropertyChanged(nameof(QCListsDeleted));
+					IsBusy = false;
 				}, TaskScheduler.FromCurrentSynchronizationContext());
 				t.Start();
 			}
 			catch(Exception ex)
 			{
 				this.DisplayError(ex.Message);
-			}
-			finally
-			{
 				IsBusy = false;
 			}
 		}

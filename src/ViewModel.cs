@@ -29,12 +29,12 @@ namespace CMSMobile
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
-        protected void DisplayMessage(string message)
+        protected internal void DisplayMessage(string message)
         {
             DisplayAlert(new DisplayAlertArgs(Localize.GetString("Information"), message, null, Localize.GetString("OK")));
         }
 
-        protected void DisplayError(string message)
+        protected internal void DisplayError(string message)
         {
             DisplayAlert(new DisplayAlertArgs(Localize.GetString("Error"), message, null, Localize.GetString("OK")));
         }

@@ -48,8 +48,9 @@ namespace CMSMobile
         {
             Data data = new Data();
             // Records the selected project before any download, so that the following requests and
-            // the project switch check in LoadProjectData use it.
+            // the project switch check in LoadProjectData use it, and keeps it for later runs.
             Globals.Instance.Settings.CurrentProjectID = projectID;
+            SettingsManager.SaveSettings(Globals.Instance.Settings);
 
             data.DrawingKinds = this.DownloadData<List<DrawingKind>>("drawings", "drawingkinds");
 
@@ -342,6 +343,7 @@ namespace CMSMobile
             foreach (Photo photo in data.Photos)
             {
                 photo.WBSItem = data.FindWBSItem(photo.WBSItemID);
+                photo.PhotoTakenBy = data.FindEmployee(photo.PhotoTakenByID);
                 photo.ObjectState = ObjectState.Unchanged;
             }
             string filePath = Settings.FilePath;
@@ -500,9 +502,19 @@ namespace CMSMobile
                     {
                         photo.WBSItemID = item.ID;
                     }
+                    foreach (QCItem qcItem in data.QCLists.SelectMany(x => x.QCItems).Where(x => x.WBSItemID is int && x.WBSItemID == (int)item.Tag))
+                    {
+                        qcItem.WBSItemID = item.ID;
+                    }
                     item.Tag = null;
                 },
-                null, null, null, null);
+                null, null, null,
+                delegate (WBSItem item)
+                {
+                    // The list sent is a flat copy of the tree, so a deleted item leaves the tree
+                    // here.
+                    (item.Parent != null ? item.Parent.Children : data.WBSItems).Remove(item);
+                });
         }
 
         private void UploadMachines(Data data, double startProgress, double endProgress)
@@ -806,6 +818,11 @@ namespace CMSMobile
                         break;
                     case ObjectState.Deleted:
                         this.DeleteItem(item, items, controller, action, beforeDelete, afterDelete);
+                        // A deleted item has left the list, and the next one has moved up to i.
+                        if (!items.Contains(item))
+                        {
+                            i--;
+                        }
                         break;
                     default:
                         break;

@@ -89,7 +89,11 @@ namespace CMSMobile.Tests
             StartApp();
         }
 
-        public void StartServer()
+        /// <summary>
+        /// Starts the server stand-in on the session's port; arguments are added to its command
+        /// line (e.g. --data FILE for another data file).
+        /// </summary>
+        public void StartServer(string arguments = "")
         {
             var root = AppContext.BaseDirectory;
             while (!File.Exists(Path.Combine(root, "CMSMobile.sln")))
@@ -99,7 +103,7 @@ namespace CMSMobile.Tests
             var configuration = new DirectoryInfo(AppContext.BaseDirectory).Parent.Name;
             var dll = Path.Combine(root, "stubs", "Server", "bin", configuration, "net10.0", "Server.dll");
             Assert.True(File.Exists(dll), dll);
-            server = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --urls http://127.0.0.1:{Port}")
+            server = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --urls http://127.0.0.1:{Port} {arguments}")
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,

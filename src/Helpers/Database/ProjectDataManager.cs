@@ -54,6 +54,11 @@ namespace CMSMobile.Helpers.Database
 				this.db.InsertItem(wbsItem);
 			}
 
+			foreach (var machine in data.Machines)
+			{
+				this.db.InsertItem(machine);
+			}
+
 			OnProgress(10, Localize.GetString("SavingProjectData"));
 			foreach (var item in data.DeficiencyStatuses)
 			{
@@ -200,14 +205,14 @@ namespace CMSMobile.Helpers.Database
 			var wbsItems = this.db.GetItems<WBSItem>();
 			data.WBSItems = new List<WBSItem>();
 
-			// Items without a parent become roots. An item with a parent is attached only if
-			// FindWBSItem already finds that parent at this point. Otherwise it is added neither
+			// Items without a parent become roots. An item with a parent is attached to it
+			// wherever it stands in the list; one whose parent is not stored is added neither
 			// to the tree nor to the root list.
 			foreach (var item in wbsItems)
 			{
 				if (item.ParentID != null)
 				{
-					var parentWbsItem = data.FindWBSItem(item.ParentID.Value);
+					var parentWbsItem = wbsItems.FirstOrDefault(x => x.ID == item.ParentID.Value);
 					if (parentWbsItem != null)
 					{
 						parentWbsItem.Children.Add(item);
@@ -339,6 +344,11 @@ namespace CMSMobile.Helpers.Database
 
 			OnProgress(90, Localize.GetString("LoadingPhotos"));
 			data.Photos = new List<Photo>(this.db.GetItems<Photo>());
+			foreach (var photo in data.Photos)
+			{
+				photo.WBSItem = data.FindWBSItem(photo.WBSItemID);
+				photo.PhotoTakenBy = data.FindEmployee(photo.PhotoTakenByID);
+			}
 			
 			OnProgress(100, Localize.GetString("LoadingDrawings"));
 			data.Drawings = new List<Drawing>(this.db.GetItems<Drawing>());

@@ -1,0 +1,69 @@
+using System;
+using System.IO;
+using System.Linq;
+using Xamarin.Forms;
+using Xunit;
+
+namespace CMSMobile.Tests
+{
+    /// <summary>
+    /// Jobs 3 and 4: the information page, and the update check of the main page.
+    /// </summary>
+    public class InformationTests
+    {
+        [Fact]
+        public void InformationShowsVersionsOpensTheWebsiteAndChecksForUpdates()
+        {
+            using var session = new Session();
+            session.WaitForPage<MainView>();
+            session.Phone.Tools.Version = "2.0.0";
+            session.Tap("Info");
+            session.WaitForPage<InformationView>();
+            var labels = session.All<Label>();
+            var texts = session.OnMain(() => labels.Select(x => x.Text).ToList());
+            Assert.Contains(texts, x => x != null && x.EndsWith(" 2.0.0"));
+            Assert.Contains("1.0.0", texts);
+            Assert.Contains(texts, x => x != null && x.Contains(DateTime.Now.Year.ToString()));
+
+            var website = labels.Single(x => x.GestureRecognizers.Any());
+            session.OnMain(() => ((TapGestureRecognizer)website.GestureRecognizers[0]).Command.Execute(null));
+            Assert.Equal(new[] { session.OnMain(() => website.Text) }, session.Phone.Tools.Websites);
+
+            // The stand-in offers 2.0.0: up to date with 2.0.0, asked for and opened with 1.9.
+            session.Tap("Check for updates");
+            session.Answer("latest version", false);
+            session.WaitUntil(() => session.IsEnabled("Check for updates"), "The check did not end");
+            session.Phone.Tools.Version = "1.9";
+            session.Tap("Check for updates");
+            session.Answer("Version 2.0.0 is available", true);
+            session.WaitUntil(() => session.Phone.Tools.Websites.Count == 2, "The website was not opened");
+
+            session.Tap("OK");
+            session.WaitForPage<MainView>();
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task CheckForUpdatesDownloadsTheNewerFileWithProgressAndOpensIt()
+        {
+            using var session = new Session();
+            session.WaitForPage<MainView>();
+            session.Phone.Tools.Version = "1.9";
+            var viewModel = session.ViewModel<MainViewModel>();
+            var progress = new System.Collections.Concurrent.ConcurrentQueue<double>();
+            viewModel.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == nameof(MainViewModel.Progress)) progress.Enqueue(viewModel.Progress);
+            };
+            // No control of the main page binds the command; it runs as a binding would run it.
+            session.OnMain(() => viewModel.CheckForUpdatesCommand.Execute(null));
+            session.Answer("Version 2.0.0 is available", true);
+            session.WaitUntil(() => session.Phone.Tools.OpenedFiles.Count == 1, "The update was not opened");
+
+            var file = session.Phone.Tools.OpenedFiles[0];
+            var expected = await session.Http.GetByteArrayAsync("update/CMSMobile.apk");
+            Assert.Equal(expected, File.ReadAllBytes(file));
+            Assert.Equal(1.0, progress.Last());
+            session.WaitUntil(() => session.IsEnabled("Download") && !viewModel.ProgressVisible, "Still busy");
+        }
+    }
+}
