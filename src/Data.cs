@@ -1054,9 +1054,8 @@ namespace CMSMobile
         }
 
         /// <summary>
-        /// True when any daily report, deficiency, photo or QC list, or any child entry of a report,
-        /// any deficiency causer or QC item, is not Unchanged. Machines and WBS items are not
-        /// checked.
+        /// True when any daily report, deficiency, photo, QC list, machine or WBS item, or any child
+        /// entry of a report, any deficiency causer or QC item, is not Unchanged.
         /// </summary>
         public bool SynchronizationRequired
         {
@@ -1076,6 +1075,14 @@ namespace CMSMobile
                     (
                         Photos != null &&
                         Photos.Any(x => x.ObjectState != ObjectState.Unchanged)
+                    ) ||
+                    (
+                        Machines != null &&
+                        Machines.Any(x => x.ObjectState != ObjectState.Unchanged)
+                    ) ||
+                    (
+                        WBSItems != null &&
+                        GetAllWBSItems().Any(x => x.ObjectState != ObjectState.Unchanged)
                     )
                 )
                 {

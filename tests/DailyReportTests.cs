@@ -207,12 +207,7 @@ namespace CMSMobile.Tests
             session.Tap("Upload");
             session.WaitUntil(() => upload.DailyReportsAdded == 0 && session.IsEnabled("OK"), "The copy was not sent");
             Assert.False(session.Data.SynchronizationRequired);
-            using var http = session.Http;
-            http.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Basic",
-                Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(Session.User + ":" + Session.Password)));
-            http.DefaultRequestHeaders.Add("ProjectID", "1");
-            var sent = System.Text.Json.Nodes.JsonNode.Parse(http.GetStringAsync("api/dailyreports/dailyreports").Result).AsArray()
-                .Single(x => (int)x["ID"] == copy.ID);
+            var sent = session.Server("dailyreports/dailyreports").Single(x => (int)x["ID"] == copy.ID);
             Assert.Equal(new[] { 2, 2, 1, 1 }, new[] { "Workers", "WorkItems", "MachineOperations", "MaterialDeliveries" }.Select(x => sent[x].AsArray().Count));
         }
     }

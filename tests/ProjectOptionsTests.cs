@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using System.Net.Http.Headers;
-using System.Text;
 using System.Text.Json.Nodes;
 using Xamarin.Forms;
 using Xunit;
@@ -73,12 +71,12 @@ namespace CMSMobile.Tests
             session.Tap("Upload");
             var pump = session.Data.Machines.Single(x => x.Name == "Concrete pump");
             session.WaitUntil(() => session.Data.DailyReports.All(x => x.MachineOperations.All(y => y.ObjectState == ObjectState.Unchanged)), "Upload");
-            Assert.Equal(machines, Read(session, "machines").Select(x => (string)x["Name"]).OrderBy(x => x));
-            var server = Read(session, "wbsitems");
+            Assert.Equal(machines, session.Server("project/machines").Select(x => (string)x["Name"]).OrderBy(x => x));
+            var server = session.Server("project/wbsitems");
             Assert.Equal(new[] { "Building A", "First floor", "Ground floor", "Landscaping", "Lobby", "Roof" }, server.Select(x => (string)x["Name"]).OrderBy(x => x));
             Assert.Equal(1, (int?)server.Single(x => (string)x["Name"] == "First floor")["ParentID"]);
             Assert.Null(server.Single(x => (string)x["Name"] == "Roof")["ParentID"]);
-            Assert.Contains(Read(session, "machineoperations", "dailyreports"), x => (int?)x["MachineID"] == pump.ID && pump.ID > 0);
+            Assert.Contains(session.Server("dailyreports/machineoperations"), x => (int?)x["MachineID"] == pump.ID && pump.ID > 0);
         }
 
         /// <summary>
@@ -99,14 +97,6 @@ namespace CMSMobile.Tests
         {
             var picker = session.All<Picker>()[index];
             return session.OnMain(() => picker.ItemsSource.Cast<object>().Select(x => x.ToString()).ToArray());
-        }
-
-        private static JsonNode[] Read(Session session, string list, string controller = "project")
-        {
-            using var http = session.Http;
-            http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes(Session.User + ":" + Session.Password)));
-            http.DefaultRequestHeaders.Add("ProjectID", session.Data.Project.ID.ToString());
-            return JsonNode.Parse(http.GetStringAsync($"api/{controller}/{list}").Result).AsArray().ToArray();
         }
     }
 }

@@ -4,7 +4,10 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Net.Http.Headers;
 using System.Net.Sockets;
+using System.Text;
+using System.Text.Json.Nodes;
 using CMSMobile.Helpers.Tools;
 using StandIn;
 using Xamarin.Forms;
@@ -67,7 +70,28 @@ namespace CMSMobile.Tests
 
         public Data Data => Globals.Instance.Data;
 
-        public HttpClient Http => new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{Port}/") };
+        /// <summary>
+        /// A client of the server stand-in, signed in as the app is, for Riverside (project 1).
+        /// </summary>
+        public HttpClient Http
+        {
+            get
+            {
+                var http = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{Port}/") };
+                http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes(User + ":" + Password)));
+                http.DefaultRequestHeaders.Add("ProjectID", "1");
+                return http;
+            }
+        }
+
+        /// <summary>
+        /// What the server stand-in now holds under api/path for Riverside.
+        /// </summary>
+        public JsonArray Server(string path)
+        {
+            using var http = Http;
+            return JsonNode.Parse(http.GetStringAsync("api/" + path).Result).AsArray();
+        }
 
         /// <summary>
         /// Starts the app on the phone as host/ does.

@@ -2,8 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
-using System.Net.Http.Headers;
-using System.Text;
 using System.Text.Json.Nodes;
 using Xunit;
 
@@ -65,16 +63,16 @@ namespace CMSMobile.Tests
             Assert.Equal(wbsItem.ID, workItem.WBSItemID);
             Assert.Contains(photo.ID, data.DailyReports[0].Photos);
             Assert.True(File.Exists(Settings.FilePath + photo.GUID));
-            var reports = Get(session, "dailyreports/dailyreports");
+            var reports = session.Server("dailyreports/dailyreports");
             Assert.Equal(new[] { 1, 3 }, reports.Select(x => (int)x["ID"]));
             Assert.Contains(photo.ID, reports[0]["Photos"].AsArray().Select(x => (int)x));
             Assert.Contains(reports[0]["WorkItems"].AsArray(), x => (int?)x["WBSItemID"] == wbsItem.ID && (string)x["Description"] == "Stair formwork");
             Assert.Equal("Site set up.", (string)reports[1]["Comments"]);
-            Assert.Equal("Crack sealed", (string)Get(session, "deficiencies/deficiencies")[0]["Description"]);
-            var wbsItems = Get(session, "project/wbsitems").Select(x => ((int)x["ID"], (int?)x["ParentID"])).ToList();
+            Assert.Equal("Crack sealed", (string)session.Server("deficiencies/deficiencies")[0]["Description"]);
+            var wbsItems = session.Server("project/wbsitems").Select(x => ((int)x["ID"], (int?)x["ParentID"])).ToList();
             Assert.Contains((wbsItem.ID, 3), wbsItems);
             Assert.DoesNotContain(wbsItems, x => x.Item1 == 5);
-            using var http = Client(session);
+            using var http = session.Http;
             Assert.Equal(new byte[] { 1, 2, 3, 4, 5 }, http.GetByteArrayAsync($"api/photos/downloadphoto/{photo.GUID}").Result);
 
             // A QC item changed on its own is sent as well.
@@ -85,7 +83,7 @@ namespace CMSMobile.Tests
             });
             session.Tap("Upload");
             session.WaitUntil(() => upload.QCListsModified == 0, "The QC item was not sent");
-            var qcItems = Get(session, "qc/qclists")[0]["QCItems"].AsArray();
+            var qcItems = session.Server("qc/qclists")[0]["QCItems"].AsArray();
             Assert.Equal(wbsItem.ID, (int?)qcItems[0]["WBSItemID"]);
             Assert.Equal("Axis D re-checked", (string)qcItems[1]["Comments"]);
             Assert.Empty(session.Phone.Alerts);
@@ -114,7 +112,7 @@ namespace CMSMobile.Tests
             session.Answer(Session.Riverside, true);
             session.WaitUntil(() => session.IsEnabled("Upload"), "The saved project was not loaded");
             // Meanwhile the report and the first deficiency were removed on the server.
-            using (var http = Client(session))
+            using (var http = session.Http)
             {
                 Assert.Equal(202, (int)http.DeleteAsync("api/dailyreports/dailyreport/1").Result.StatusCode);
                 Assert.Equal(202, (int)http.DeleteAsync("api/deficiencies/deficiency/1").Result.StatusCode);
@@ -130,21 +128,7 @@ namespace CMSMobile.Tests
             session.WaitUntil(() => upload.DeficienciesModified == 1, "The second deficiency was not sent");
             Assert.Equal(1, upload.DailyReportsModified);
             Assert.Null(session.Phone.WaitForAlert(TimeSpan.FromSeconds(1)));
-            Assert.EndsWith("(checked)", (string)Get(session, "deficiencies/deficiencies").Single(x => (int)x["ID"] == 2)["Description"]);
-        }
-
-        private static HttpClient Client(Session session)
-        {
-            var http = session.Http;
-            http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes(Session.User + ":" + Session.Password)));
-            http.DefaultRequestHeaders.Add("ProjectID", "1");
-            return http;
-        }
-
-        private static JsonArray Get(Session session, string path)
-        {
-            using var http = Client(session);
-            return JsonNode.Parse(http.GetStringAsync("api/" + path).Result).AsArray();
+            Assert.EndsWith("(checked)", (string)session.Server("deficiencies/deficiencies").Single(x => (int)x["ID"] == 2)["Description"]);
         }
     }
 }
