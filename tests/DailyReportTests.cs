@@ -185,13 +185,7 @@ namespace CMSMobile.Tests
             session.WaitForPage<DailyReportsView>();
             session.Tap("OK");
             session.WaitForPage<MainView>();
-            session.Tap("Exit");
-            session.Answer("really want to exit", true);
-            session.Answer("save the project", true);
-            session.WaitUntil(() => session.Phone.Tools.Closed.IsCompleted, "The app was not closed");
-            session.Restart();
-            session.Answer(Session.Riverside, true);
-            session.WaitUntil(() => session.IsEnabled("Upload"), "The saved project was not loaded");
+            session.ExitAndReload();
 
             var copy = session.Data.DailyReports.Single(x => x.Day == first.Day.AddDays(1));
             List<DailyReportItem> Rows(DailyReport report) => report.Workers.Cast<DailyReportItem>().Concat(report.WorkItems)

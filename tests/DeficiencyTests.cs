@@ -139,13 +139,7 @@ namespace CMSMobile.Tests
             session.Tap("OK");
             session.WaitForPage<MainView>();
 
-            session.Tap("Exit");
-            session.Answer("really want to exit", true);
-            session.Answer("save the project", true);
-            Assert.True(session.Phone.Tools.Closed.Wait(Session.Timeout), "The app was not closed");
-            session.Restart();
-            session.Answer("is saved", true);
-            session.WaitUntil(() => session.ViewModel<MainViewModel>()?.ProjectName == Session.Riverside, "The project was not loaded");
+            session.ExitAndReload();
             var causers = session.Data.Deficiencies.Single(x => x.ID == 2).DeficiencyCausers;
             Assert.Equal(new int?[] { 1, 2, 3 }, causers.Select(x => x.CompanyID).OrderBy(x => x));
             Assert.Equal(2, causers.Count(x => x.ObjectState == ObjectState.Added));

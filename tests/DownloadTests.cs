@@ -36,13 +36,7 @@ namespace CMSMobile.Tests
             File.WriteAllText(photos[1], "damaged");
             File.SetLastWriteTimeUtc(photos[2], new DateTime(2000, 1, 1));
             // The saved copy of the project goes when another download replaces it.
-            session.Tap("Exit");
-            session.Answer("really want to exit", true);
-            session.Answer("save the project", true);
-            session.WaitUntil(() => session.Phone.Tools.Closed.IsCompleted, "The app was not closed");
-            session.Restart();
-            session.Answer("Riverside Office Building", true);
-            session.WaitUntil(() => session.Data.Project != null && session.IsEnabled("Download"), "The saved project was not loaded");
+            session.ExitAndReload();
 
             session.Tap("Download");
             session.Answer("already loaded", false);

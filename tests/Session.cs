@@ -323,6 +323,20 @@ namespace CMSMobile.Tests
             WaitUntil(() => ((MainViewModel)main.BindingContext).ProjectName == project && Button("Upload").IsEnabled, "The project was not loaded");
         }
 
+        /// <summary>
+        /// Exits with the project saved, starts the app again and loads the saved project.
+        /// </summary>
+        public void ExitAndReload()
+        {
+            Tap("Exit");
+            Answer("really want to exit", true);
+            Answer("save the project", true);
+            WaitUntil(() => Phone.Tools.Closed.IsCompleted, "The app was not closed");
+            Restart();
+            Answer(Riverside, true);
+            WaitUntil(() => Data.Project != null && IsEnabled("Upload"), "The saved project was not loaded");
+        }
+
         public void Dispose()
         {
             Phone.Dispose();

@@ -104,13 +104,7 @@ namespace CMSMobile.Tests
                     deficiency.ObjectState = ObjectState.Modified;
                 }
             });
-            session.Tap("Exit");
-            session.Answer("really want to exit", true);
-            session.Answer("save the project", true);
-            session.WaitUntil(() => session.Phone.Tools.Closed.IsCompleted, "The app was not closed");
-            session.Restart();
-            session.Answer(Session.Riverside, true);
-            session.WaitUntil(() => session.IsEnabled("Upload"), "The saved project was not loaded");
+            session.ExitAndReload();
             // Meanwhile the report and the first deficiency were removed on the server.
             using (var http = session.Http)
             {
