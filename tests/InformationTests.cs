@@ -54,8 +54,7 @@ namespace CMSMobile.Tests
             {
                 if (e.PropertyName == nameof(MainViewModel.Progress)) progress.Enqueue(viewModel.Progress);
             };
-            // No control of the main page binds the command; it runs as a binding would run it.
-            session.OnMain(() => viewModel.CheckForUpdatesCommand.Execute(null));
+            session.Tap("Check for updates");
             session.Answer("Version 2.0.0 is available", true);
             session.WaitUntil(() => session.Phone.Tools.OpenedFiles.Count == 1, "The update was not opened");
 
