@@ -410,12 +410,20 @@ namespace CMSMobile
 
         private static void AdoptCopies<T>(List<T> copies, IEnumerable<T> existing, int dailyReportID) where T : DailyReportItem
         {
-            int id = Math.Min(0, existing.Select(x => x.ID).DefaultIfEmpty(0).Min());
+            int id = NextTemporaryID(existing.Select(x => x.ID));
             foreach (T copy in copies)
             {
-                copy.ID = --id;
+                copy.ID = id--;
                 copy.DailyReportID = dailyReportID;
             }
+        }
+
+        /// <summary>
+        /// One below the smallest of the IDs, or -1 when none is negative.
+        /// </summary>
+        internal static int NextTemporaryID(IEnumerable<int> ids)
+        {
+            return Math.Min(0, ids.DefaultIfEmpty(0).Min()) - 1;
         }
 
 

@@ -258,7 +258,7 @@ namespace CMSMobile
                 {
                     // New causer, with a temporary ID one below the smallest causer ID, like other
                     // added items
-                    causer = new DeficiencyCauser { ID = System.Math.Min(0, data.Deficiencies.SelectMany(x => x.DeficiencyCausers).Select(x => x.ID).DefaultIfEmpty(0).Min()) - 1, DeficiencyID = Deficiency.ID, Company = viewModel.SelectedCompany, Status = data.DeficiencyStatuses.First(), ObjectState = ObjectState.New };
+                    causer = new DeficiencyCauser { ID = Data.NextTemporaryID(data.Deficiencies.SelectMany(x => x.DeficiencyCausers).Select(x => x.ID)), DeficiencyID = Deficiency.ID, Company = viewModel.SelectedCompany, Status = data.DeficiencyStatuses.First(), ObjectState = ObjectState.New };
                     // New causers start with the first status in the shared list; this throws if
                     // that list is empty.
                     Deficiency.DeficiencyCausers.Add(causer);
