@@ -50,7 +50,8 @@ namespace CMSMobile
                     OnPropertyChanged("SelectedCompany");
 
                     // The staff list is refilled in place, because the view binds to this one
-                    // ObservableCollection instance.
+                    // ObservableCollection instance; the former company's person is no longer chosen.
+                    SelectedEmployee = null;
                     Employees.Clear();
 
                     if (selectedCompany != null)

@@ -210,13 +210,13 @@ namespace CMSMobile
                 DailyReport newDailyReport = _data.AddDailyReport(vm.SelectedDate.Date, SelectedDailyReport);
                 _allDailyReports.Add(newDailyReport);
 
-                // A new report enters the visible list only if it passes the current filters. When
-                // it does not, the selection and the edit command stay on the earlier report.
+                // A new report enters the visible list only if it passes the current filters. It is
+                // selected either way, so the editor opens on it.
                 if (FilterDelegate(newDailyReport))
                 {
                     DailyReports.Add(newDailyReport);
-                    SelectedDailyReport = newDailyReport;
                 }
+                SelectedDailyReport = newDailyReport;
 
                 // This opens the editor right away for the selected report.
                 if (EditDailyReportCommand.CanExecute(null))

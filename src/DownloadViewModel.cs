@@ -232,6 +232,17 @@ namespace CMSMobile
 
         private void OKCommandExecute()
         {
+            // The data and project that are current now are kept, so Cancel and a failed load can
+            // put them back.
+            var previousData = Globals.Instance.Data;
+            var previousProjectID = Globals.Instance.Settings.CurrentProjectID;
+            void Restore()
+            {
+                Globals.Instance.Data = previousData;
+                Globals.Instance.Settings.CurrentProjectID = previousProjectID;
+                SettingsManager.SaveSettings(Globals.Instance.Settings);
+            }
+
             // Basic data is loaded synchronously on the calling thread and published globally
             // before module selection, so that page can read it.
             var data = dataManager.LoadBasicData(selectedProject.ID);
@@ -257,13 +268,14 @@ namespace CMSMobile
                     }
                     else
                     {
-                        // On a failed load the basic data published earlier is dropped, so no
+                        // On a failed load the data and project from before are put back, so no
                         // half-loaded project stays in Globals.
-                        Globals.Instance.Data = null;
+                        Restore();
                     }
                 }
                 catch (Exception ex)
                 {
+                    Restore();
                     MessagingCenter.Send(this, "Message", new DisplayAlertArgs(Localize.GetString("Error"), ex.Message, null, Localize.GetString("OK")));
                 }
                 finally
@@ -275,6 +287,7 @@ namespace CMSMobile
             vm.CancelSelected += (sender, e) =>
             {
                 Navigation.Pop();
+                Restore();
             };
 
             var page = ViewFactory.CreatePage(vm);

@@ -53,26 +53,7 @@ namespace CMSMobile
 
         private void InitializeVM(QCPivotTableViewModel viewModel)
         {
-            // The XAML declares three 100-unit placeholder rows and columns. Clearing them makes
-            // row i match Locations[i] and column j match Checks[j].
-            RowHeaderGrid.RowDefinitions.Clear();
-            ColumnHeaderGrid.ColumnDefinitions.Clear();
-            MainGrid.RowDefinitions.Clear();
-            MainGrid.ColumnDefinitions.Clear();
-
-            // Headers must be added before cells, because AddRowHeader and AddColumnHeader also
-            // add the matching MainGrid definitions.
-            for (var i = 0; i < viewModel.Locations.Count; i++)
-                AddRowHeader(viewModel.Locations[i]);
-
-            for (var i = 0; i < viewModel.Checks.Count; i++)
-                AddColumnHeader(viewModel.Checks[i]);
-
-            // Every location/check pair gets one cell, so the grid holds Locations.Count ×
-            // Checks.Count cells. For example, 4 locations and 5 checks give 20 cells.
-            for (var i = 0; i < viewModel.Locations.Count; i++)
-                for (var j = 0; j < viewModel.Checks.Count; j++)
-                    AddItem(viewModel.GetItem(i, j), i, j);
+            LayOut(viewModel);
 
             // These handlers are attached each time a QCPivotTableViewModel becomes the binding
             // context.
@@ -91,14 +72,16 @@ namespace CMSMobile
                 AddItem(args.Item);
             };
 
+            // Cells are placed by their index in Locations and Checks, so a removed column or row
+            // lays the whole grid out again.
             viewModel.ColumnDeleted += (sender, args) =>
             {
-                RemoveColumnHeader(args.Item);
+                LayOut(viewModel);
             };
 
             viewModel.RowDeleted += (sender, args) =>
             {
-                RemoveRowHeader(args.Item);
+                LayOut(viewModel);
             };
 
             viewModel.ItemDeleted += (sender, args) =>
@@ -107,6 +90,33 @@ namespace CMSMobile
             };
 
             viewModel.PropertyChanged += ViewModel_PropertyChanged;
+        }
+
+        private void LayOut(QCPivotTableViewModel viewModel)
+        {
+            // The XAML declares three 100-unit placeholder rows and columns. Clearing them makes
+            // row i match Locations[i] and column j match Checks[j].
+            RowHeaderGrid.Children.Clear();
+            ColumnHeaderGrid.Children.Clear();
+            MainGrid.Children.Clear();
+            RowHeaderGrid.RowDefinitions.Clear();
+            ColumnHeaderGrid.ColumnDefinitions.Clear();
+            MainGrid.RowDefinitions.Clear();
+            MainGrid.ColumnDefinitions.Clear();
+
+            // Headers must be added before cells, because AddRowHeader and AddColumnHeader also
+            // add the matching MainGrid definitions.
+            for (var i = 0; i < viewModel.Locations.Count; i++)
+                AddRowHeader(viewModel.Locations[i]);
+
+            for (var i = 0; i < viewModel.Checks.Count; i++)
+                AddColumnHeader(viewModel.Checks[i]);
+
+            // Every location/check pair gets one cell, so the grid holds Locations.Count ×
+            // Checks.Count cells. For example, 4 locations and 5 checks give 20 cells.
+            for (var i = 0; i < viewModel.Locations.Count; i++)
+                for (var j = 0; j < viewModel.Checks.Count; j++)
+                    AddItem(viewModel.GetItem(i, j), i, j);
         }
 
         private void ScrollViewer_Scrolled(object sender, ScrolledEventArgs e)
@@ -289,13 +299,6 @@ namespace CMSMobile
 
         }
 
-        private void RemoveColumnHeader(string check)
-        {
-            var control = ColumnHeaderGrid.Children.OfType<MyContentView>().FirstOrDefault(x => x.Tag.ToString() == check);
-            if (control != null)
-                ColumnHeaderGrid.Children.Remove(control);
-        }
-
         private MyContentView GetColumnControl(string check)
         {
             var contentView = new MyContentView { Tag = check };
@@ -362,13 +365,6 @@ namespace CMSMobile
             RowHeaderGrid.Children.Add(control);
             // The new row's index is Count - 1, the last position.
             Grid.SetRow(control, RowHeaderGrid.RowDefinitions.IndexOf(rowDefinition));
-        }
-
-        private void RemoveRowHeader(Tuple<WBSItem, string> location)
-        {
-            var control = RowHeaderGrid.Children.OfType<MyContentView>().FirstOrDefault(x => (x.Tag as Tuple<WBSItem, string>).Item1 == location.Item1 && (x.Tag as Tuple<WBSItem, string>).Item2 == location.Item2);
-            if (control != null)
-                RowHeaderGrid.Children.Remove(control);
         }
 
         /// <summary>

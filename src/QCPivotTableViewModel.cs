@@ -335,8 +335,9 @@ namespace CMSMobile
                         }
                     }
 
-                    // Locations itself is not shortened here, so the row stays in the list after
-                    // its items are gone.
+                    // The pair leaves Locations too, so new columns make no item for it and the row
+                    // can be added again.
+                    Locations.Remove(SelectedLocation);
                     RowDeleted?.Invoke(this, new ItemEventArgs<Tuple<WBSItem, string>>(SelectedLocation));
                 }
             });
@@ -432,8 +433,7 @@ namespace CMSMobile
                 {
                     foreach (var item in items.ToList())
                     {
-                        // Every item whose Check equals the selected column is deleted; Checks
-                        // itself still holds the name.
+                        // Every item whose Check equals the selected column is deleted.
                         if (item.Check == SelectedCheck)
                         {
                             data.DeleteQCItem(item.ID);
@@ -442,6 +442,7 @@ namespace CMSMobile
                         }
                     }
 
+                    Checks.Remove(SelectedCheck);
                     ColumnDeleted?.Invoke(this, new ItemEventArgs<string>(SelectedCheck));
                 }
             });

@@ -207,10 +207,10 @@ namespace CMSMobile
                         return true;
                     }
 
-                // An unsuccessful result shows its message but still returns true, so the dialog
-                // closes and OKSelected fires with whatever values are already held.
+                // An unsuccessful result shows its message and returns false, so the dialog stays
+                // open and the report keeps its values.
                 this.DisplayError(result.Message);
-                return true;
+                return false;
             }
             catch (Exception ex)
             {

@@ -42,6 +42,7 @@ namespace CMSMobile.Tests
             Assert.Equal("anna.miller@miller-construction.example", session.Phone.Tools.Emails.Single());
 
             session.Select(session.OnMain(() => lists[0].ItemsSource.Cast<Company>().First(x => x.Name == "Becker Electrical")));
+            Assert.False(session.OnMain(() => email.CanExecute(null)), "Anna Miller stayed chosen");
             session.Select(session.OnMain(() => lists[1].ItemsSource.Cast<Employee>().Single()), 1);
             Assert.False(session.OnMain(() => phone.CanExecute(null)));
             Assert.True(session.OnMain(() => email.CanExecute(null)));

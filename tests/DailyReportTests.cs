@@ -48,7 +48,8 @@ namespace CMSMobile.Tests
             Assert.Equal(new[] { 1 }, Listed());
             session.Pick(1, "(None)");
 
-            // Add refuses a day that has a report and opens the editor on a free one.
+            // Add refuses a day that has a report and opens the editor on a free one, also when the
+            // filter hides the new report.
             var first = session.Data.DailyReports.Single(x => x.ID == 1);
             session.Select(first);
             session.Tap("Add");
@@ -57,16 +58,20 @@ namespace CMSMobile.Tests
             session.Tap("Cancel");
             session.WaitForPage<DailyReportsView>();
             Assert.Equal(3, session.Data.DailyReports.Count);
+            session.Pick(0, "Stone & Sons Earthworks");
+            var second = session.Data.DailyReports.Single(x => x.ID == 2);
+            session.Select(second);
             session.Tap("Add");
             PickDate(session, first.Day.AddDays(1));
             session.WaitForPage<DailyReportView>();
             var added = session.ViewModel<DailyReportViewModel>().DailyReport;
             Assert.Equal(first.Day.AddDays(1), added.Day);
             Assert.Equal(ObjectState.Added, added.ObjectState);
-            Assert.Equal(first.WorkTimeStart, added.WorkTimeStart);
+            Assert.Equal(second.WorkTimeStart, added.WorkTimeStart);
             Assert.Contains(added, session.Data.DailyReports);
             session.Tap("OK");
             session.WaitForPage<DailyReportsView>();
+            session.Pick(0, "(None)");
 
             // Copy opens the editor on a copy with the rows of the selected report.
             session.Select(first);

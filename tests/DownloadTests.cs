@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using CMSMobile.Helpers.Database;
+using CMSMobile.Helpers.Tools;
 using CMSMobile.Security;
 using Xamarin.Forms;
 using Xunit;
@@ -72,6 +73,24 @@ namespace CMSMobile.Tests
             toggles = session.All<Switch>();
             Assert.Equal(choice, session.OnMain(() => toggles.Select(x => x.IsToggled).ToArray()));
             Assert.Equal("Section", session.OnMain(() => session.All<Picker>()[0].SelectedItem.ToString()));
+
+            // Cancel on the module page, or a load that fails, keeps the loaded project and its ID.
+            session.Tap("Cancel");
+            OpenModules(session, "Hillview School Extension");
+            session.Tap("Cancel");
+            session.WaitForPage<DownloadView>();
+            Assert.Same(data, session.Data);
+            Assert.Equal((int?)1, SettingsManager.LoadSettings().CurrentProjectID);
+            download = OpenModules(session, "Hillview School Extension");
+            session.StopServer();
+            session.Tap("OK");
+            session.WaitUntil(() => !download.IsBusy, "The load did not end");
+            while (session.Phone.WaitForAlert(TimeSpan.FromSeconds(1)) is { } alert) alert.Answer(false);
+            Assert.Same(data, session.Data);
+            Assert.Equal((int?)1, Globals.Instance.Settings.CurrentProjectID);
+            session.Tap("Cancel");
+            session.WaitForPage<MainView>();
+            Assert.True(session.IsEnabled("Daily reports"));
         }
 
         [Fact]
@@ -129,14 +148,14 @@ namespace CMSMobile.Tests
         }
 
         /// <summary>
-        /// Picks Riverside on the download page and opens the module page.
+        /// Picks the project on the download page and opens the module page.
         /// </summary>
-        private static DownloadViewModel OpenModules(Session session)
+        private static DownloadViewModel OpenModules(Session session, string project = Session.Riverside)
         {
             session.WaitForPage<DownloadView>();
             var download = session.ViewModel<DownloadViewModel>();
             session.WaitUntil(() => download.Projects?.Count > 0, "No projects listed");
-            session.Select(session.OnMain(() => download.Projects.First(x => x.Name == Session.Riverside)));
+            session.Select(session.OnMain(() => download.Projects.First(x => x.Name == project)));
             session.Tap("OK");
             session.WaitForPage<DownloadModulesView>();
             return download;

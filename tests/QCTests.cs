@@ -114,6 +114,7 @@ namespace CMSMobile.Tests
             var picture = System.IO.Path.Combine(session.DataFolder, "qc.jpg");
             System.IO.File.WriteAllBytes(picture, new byte[] { 1, 2, 3 });
             session.Phone.Tools.NextPicture = picture;
+            Assert.Equal("Section", session.OnMain(() => session.All<Xamarin.Forms.Picker>()[0].Title));
             session.Pick(0, "Building A / Ground floor / Lobby");
             session.Type(0, "Axis F");
             session.Type(1, "Concrete");
@@ -223,15 +224,27 @@ namespace CMSMobile.Tests
             session.Answer("remove this column", true);
             session.WaitUntil(() => Grid(session).Columns.Length == 1, "The column header stayed");
             Assert.Single(Grid(session).Cells);
+
+            // The removed row and column can be added again, and each cell stands in its headers'
+            // row and column.
+            AddRow(session, "Building A / Ground floor / Lobby", "Hall");
+            AddColumn(session, "Fixing distance");
+            grid = Grid(session);
+            Assert.Equal((2, 2, 4), (grid.Rows.Length, grid.Columns.Length, grid.Cells.Length));
+            foreach (var cell in grid.Cells)
+            {
+                var row = grid.Rows.Single(x => ((System.Tuple<WBSItem, string>)x.Tag).Item2 == ((QCItem)cell.Tag).Location);
+                var column = grid.Columns.Single(x => (string)x.Tag == ((QCItem)cell.Tag).Check);
+                Assert.Equal((Xamarin.Forms.Grid.GetRow(row), Xamarin.Forms.Grid.GetColumn(column)), (Xamarin.Forms.Grid.GetRow(cell), Xamarin.Forms.Grid.GetColumn(cell)));
+            }
             session.Tap("OK");
             session.WaitForPage<QCListsView>();
             session.Tap("Edit");
             session.WaitForPage<QCPivotTableView>();
             grid = Grid(session);
-            Assert.Equal((1, 1), (grid.Rows.Length, grid.Columns.Length));
-            Assert.Equal("Bolt torque", ((QCItem)grid.Cells.Single().Tag).Check);
+            Assert.Equal((2, 2, 4), (grid.Rows.Length, grid.Columns.Length, grid.Cells.Length));
             Assert.Equal(ObjectState.Deleted, item.ObjectState);
-            Assert.Equal(new[] { 1, 0, 1 }, UploadCounts(session));
+            Assert.Equal(new[] { 4, 0, 1 }, UploadCounts(session));
         }
     }
 }

@@ -31,6 +31,14 @@ namespace CMSMobile.Tests
             session.Tap("Start search");
             var lookup = session.ViewModel<WeatherLookupViewModel>();
             session.WaitUntil(() => lookup.LookupTowns.Count == 2, "Berlin and Bern were not found");
+            // Bern has no weather for that day: the message is shown, the dialog stays open and the
+            // report keeps its weather.
+            session.Select(lookup.LookupTowns.First(x => x.Name.StartsWith("Bern,")));
+            session.Tap("OK");
+            session.Answer("No weather data found for this date.", true);
+            Assert.IsType<WeatherLookupView>(session.Page);
+            Assert.Equal("Light rain", report.Weather);
+
             session.Select(lookup.LookupTowns.First(x => x.Name.StartsWith("Berlin")));
             session.Tap("OK");
             session.WaitForPage<DailyReportView>();
