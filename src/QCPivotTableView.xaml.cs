@@ -301,7 +301,7 @@ namespace CMSMobile
 
         private MyContentView GetColumnControl(string check)
         {
-            var contentView = new MyContentView { Tag = check };
+            var contentView = new MyContentView();
             contentView.GestureRecognizers.Add(new TapGestureRecognizer()
             {
                 Command = new Command(x => ColumnHeader_Tab(x)),
@@ -373,7 +373,7 @@ namespace CMSMobile
         /// </summary>
         private MyContentView GetRowControl(Tuple<WBSItem, string> location)
         {
-            var contentView = new MyContentView { Tag = location };
+            var contentView = new MyContentView();
             contentView.GestureRecognizers.Add(new TapGestureRecognizer()
             {
                 Command = new Command(x => RowHeader_Tab(x)),

@@ -157,7 +157,7 @@ namespace CMSMobile.Tests
         private static (MyContentView[] Rows, MyContentView[] Columns, MyContentView[] Cells) Grid(Session session)
         {
             var views = session.All<MyContentView>();
-            return (views.Where(x => x.Tag is System.Tuple<WBSItem, string>).ToArray(), views.Where(x => x.Tag is string).ToArray(), views.Where(x => x.Tag is QCItem).ToArray());
+            return (views.Where(x => x.BindingContext is System.Tuple<WBSItem, string>).ToArray(), views.Where(x => x.BindingContext is string).ToArray(), views.Where(x => x.Tag is QCItem).ToArray());
         }
 
         /// <summary>
@@ -215,11 +215,11 @@ namespace CMSMobile.Tests
             session.Alert("already been added").Answer(false);
             Assert.Equal(4, Grid(session).Cells.Length);
 
-            TapView(session, grid.Rows.Single(x => ((System.Tuple<WBSItem, string>)x.Tag).Item2 == "Hall"));
+            TapView(session, grid.Rows.Single(x => ((System.Tuple<WBSItem, string>)x.BindingContext).Item2 == "Hall"));
             session.Tap("Remove row");
             session.Answer("remove this row", true);
             session.WaitUntil(() => Grid(session).Rows.Length == 1, "The row header stayed");
-            TapView(session, grid.Columns.Single(x => (string)x.Tag == "Fixing distance"));
+            TapView(session, grid.Columns.Single(x => (string)x.BindingContext == "Fixing distance"));
             session.Tap("Remove column");
             session.Answer("remove this column", true);
             session.WaitUntil(() => Grid(session).Columns.Length == 1, "The column header stayed");
@@ -233,8 +233,8 @@ namespace CMSMobile.Tests
             Assert.Equal((2, 2, 4), (grid.Rows.Length, grid.Columns.Length, grid.Cells.Length));
             foreach (var cell in grid.Cells)
             {
-                var row = grid.Rows.Single(x => ((System.Tuple<WBSItem, string>)x.Tag).Item2 == ((QCItem)cell.Tag).Location);
-                var column = grid.Columns.Single(x => (string)x.Tag == ((QCItem)cell.Tag).Check);
+                var row = grid.Rows.Single(x => ((System.Tuple<WBSItem, string>)x.BindingContext).Item2 == ((QCItem)cell.Tag).Location);
+                var column = grid.Columns.Single(x => (string)x.BindingContext == ((QCItem)cell.Tag).Check);
                 Assert.Equal((Xamarin.Forms.Grid.GetRow(row), Xamarin.Forms.Grid.GetColumn(column)), (Xamarin.Forms.Grid.GetRow(cell), Xamarin.Forms.Grid.GetColumn(cell)));
             }
             session.Tap("OK");
