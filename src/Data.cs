@@ -57,8 +57,9 @@ namespace CMSMobile
             WBSItem wbsItem = new WBSItem();
             wbsItem.ObjectState = ObjectState.Added;
             // Negative IDs mark items not yet known to the server. The smallest ID in the tree is
-            // taken and decremented, so with existing IDs 12, -1 and -3 the new item gets -4.
-            int id = getMinID(WBSItems);
+            // taken and decremented, so with existing IDs 12, -1 and -3 the new item gets -4; with
+            // none below zero it gets -1.
+            int id = Math.Min(0, getMinID(WBSItems));
             id--;
             wbsItem.ID = id;
             WBSItems.Add(wbsItem);
@@ -77,7 +78,7 @@ namespace CMSMobile
             child.ObjectState = ObjectState.Added;
             // The minimum is taken over the whole tree from the root list, not just the parent's
             // children, so a child ID never collides with an item elsewhere in the tree.
-            int id = getMinID(WBSItems);
+            int id = Math.Min(0, getMinID(WBSItems));
             id--;
             child.ID = id;
             // The child goes only into the parent's Children and not into WBSItems; the root list

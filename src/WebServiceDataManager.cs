@@ -12,6 +12,7 @@ namespace CMSMobile
     {
         private readonly CMSWebAPIProvider provider;
         private bool aggregateMessages;
+        private int? formerProjectID;
 
         public event EventHandler ProgressStart;
 
@@ -47,8 +48,10 @@ namespace CMSMobile
         public Data LoadBasicData(int projectID)
         {
             Data data = new Data();
-            // Records the selected project before any download, so that the following requests and
-            // the project switch check in LoadProjectData use it, and keeps it for later runs.
+            // Records the selected project before any download, so that the following requests use
+            // it, and keeps it for later runs. The former one is kept for the project switch check
+            // in LoadProjectData.
+            this.formerProjectID = Globals.Instance.Settings.CurrentProjectID;
             Globals.Instance.Settings.CurrentProjectID = projectID;
             SettingsManager.SaveSettings(Globals.Instance.Settings);
 
@@ -63,9 +66,9 @@ namespace CMSMobile
 
             // The temp path is cleared only when switching to a different project. On the first
             // load (no current project yet) it is left as is.
-            if (Globals.Instance.Settings.CurrentProjectID != null)
+            if (this.formerProjectID != null)
             {
-                if (Globals.Instance.Settings.CurrentProjectID != projectID)
+                if (this.formerProjectID != projectID)
                 {
                     Globals.Instance.Tools.ClearTempPath();
                 }
@@ -162,19 +165,20 @@ namespace CMSMobile
                 data.Photos = this.DownloadData<List<Photo>>("photos", "photos");
 
                 // Keeps only photos whose IDs appear in a daily report, deficiency or QC item
-                // loaded above. All other photos are removed before any file is fetched.
-                if (requiredOnly)
+                // loaded above. All other photos are removed before any file is fetched. A list
+                // whose download failed holds no IDs.
+                if (requiredOnly && data.Photos != null)
                 {
                     IEnumerable<int> photosIDs = new List<int>();
-                    foreach (DailyReport dr in data.DailyReports)
+                    foreach (DailyReport dr in data.DailyReports ?? new List<DailyReport>())
                     {
                         photosIDs = photosIDs.Concat(dr.Photos).ToList();
                     }
-                    foreach (Deficiency deficiency in data.Deficiencies)
+                    foreach (Deficiency deficiency in data.Deficiencies ?? new List<Deficiency>())
                     {
                         photosIDs = photosIDs.Concat(deficiency.Photos).ToList();
                     }
-                    foreach (QCList qcList in data.QCLists)
+                    foreach (QCList qcList in data.QCLists ?? new List<QCList>())
                     {
                         foreach (QCItem qcItem in qcList.QCItems)
                         {
@@ -704,8 +708,12 @@ namespace CMSMobile
 
         private void OnMessage(string message, params object[] args)
         {
-            // Every message goes through string.Format, even when no arguments are passed.
-            message = string.Format(message, args);
+            // Only a message with arguments goes through string.Format, so braces in a text that
+            // is passed alone are kept as they are.
+            if (args.Length > 0)
+            {
+                message = string.Format(message, args);
+            }
             // While aggregating, messages are only counted, not raised. Each distinct text is kept
             // once with a repeat count, and StopAggregateMessages raises them all as one message.
             if (this.aggregateMessages)
@@ -890,6 +898,8 @@ namespace CMSMobile
 
                     this.OnMessage(message);
                 }
+                // The response holds its connection until it is disposed.
+                response?.Dispose();
             }
         }
 
@@ -924,6 +934,8 @@ namespace CMSMobile
 
                     this.OnMessage(message);
                 }
+                // The response holds its connection until it is disposed.
+                response?.Dispose();
             }
         }
 
@@ -958,6 +970,8 @@ namespace CMSMobile
 
                     this.OnMessage(message);
                 }
+                // The response holds its connection until it is disposed.
+                response?.Dispose();
             }
         }
 
@@ -1015,9 +1029,10 @@ namespace CMSMobile
             {
                 string message = "";
                 // On an HTTP error, a "Message" field from the server's JSON error body is
-                // preferred. If it is absent or blank, the exception text is used.
-                Dictionary<string, string> responseMessage = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, string>>(new StreamReader(webEx.Response.GetResponseStream()).ReadToEnd());
-                if (responseMessage.ContainsKey("Message"))
+                // preferred. If there is no response, or the field is absent or blank, the
+                // exception text is used.
+                Dictionary<string, string> responseMessage = webEx.Response == null ? null : Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, string>>(new StreamReader(webEx.Response.GetResponseStream()).ReadToEnd());
+                if (responseMessage != null && responseMessage.ContainsKey("Message"))
                 {
                     message = responseMessage["Message"];
                 }

@@ -85,7 +85,12 @@ namespace CMSMobile.Tests
             session.StopServer();
             session.Tap("OK");
             session.WaitUntil(() => !download.IsBusy, "The load did not end");
-            while (session.Phone.WaitForAlert(TimeSpan.FromSeconds(1)) is { } alert) alert.Answer(false);
+            // Each failed request is reported by itself, the photos asked for included.
+            while (session.Phone.WaitForAlert(TimeSpan.FromSeconds(1)) is { } alert)
+            {
+                Assert.Contains("Controller: ", alert.Message);
+                alert.Answer(false);
+            }
             Assert.Same(data, session.Data);
             Assert.Equal((int?)1, Globals.Instance.Settings.CurrentProjectID);
             session.Tap("Cancel");

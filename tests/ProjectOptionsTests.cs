@@ -32,6 +32,8 @@ namespace CMSMobile.Tests
             session.Answer("remove this item", true);
             var wbs = new[] { "Building A", "Building A / First floor", "Building A / Ground floor", "Building A / Ground floor / Lobby", "Landscaping", "Roof" };
             session.WaitUntil(() => wbs.SequenceEqual(viewModel.WBSItems.Select(x => x.FullName).OrderBy(x => x)), "WBS items");
+            // New items have IDs below zero until the server gives them theirs.
+            Assert.Equal(new[] { -2, -1 }, viewModel.WBSItems.Where(x => x.ObjectState == ObjectState.Added).Select(x => x.ID).OrderBy(x => x));
 
             Edit(session, "Add", machineTab, "new machine", "Concrete pump");
             session.Select(viewModel.Machines.First(x => x.Name == "Tower crane"), 1);

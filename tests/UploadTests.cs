@@ -100,7 +100,7 @@ namespace CMSMobile.Tests
                 session.Data.DailyReports[0].ObjectState = ObjectState.Modified;
                 foreach (var deficiency in session.Data.Deficiencies)
                 {
-                    deficiency.Description += " (checked)";
+                    deficiency.Description += " {checked}";
                     deficiency.ObjectState = ObjectState.Modified;
                 }
             });
@@ -122,7 +122,7 @@ namespace CMSMobile.Tests
             session.WaitUntil(() => upload.DeficienciesModified == 1, "The second deficiency was not sent");
             Assert.Equal(1, upload.DailyReportsModified);
             Assert.Null(session.Phone.WaitForAlert(TimeSpan.FromSeconds(1)));
-            Assert.EndsWith("(checked)", (string)session.Server("deficiencies/deficiencies").Single(x => (int)x["ID"] == 2)["Description"]);
+            Assert.EndsWith("{checked}", (string)session.Server("deficiencies/deficiencies").Single(x => (int)x["ID"] == 2)["Description"]);
         }
     }
 }
