@@ -230,7 +230,7 @@ namespace CMSMobile
 
         public Command OKCommand { get; }
 
-        private void OKCommandExecute()
+        private async void OKCommandExecute()
         {
             // The data and project that are current now are kept, so Cancel and a failed load can
             // put them back.
@@ -243,9 +243,24 @@ namespace CMSMobile
                 SettingsManager.SaveSettings(Globals.Instance.Settings);
             }
 
-            // Basic data is loaded synchronously on the calling thread and published globally
-            // before module selection, so that page can read it.
-            var data = dataManager.LoadBasicData(selectedProject.ID);
+            // Basic data is loaded off the UI thread, OK and Cancel waiting meanwhile, and
+            // published globally before module selection, so that page can read it.
+            IsBusy = true;
+            Data data;
+            try
+            {
+                data = await Task.Run(() => dataManager.LoadBasicData(selectedProject.ID));
+            }
+            catch (Exception ex)
+            {
+                Restore();
+                MessagingCenter.Send(this, "Message", new DisplayAlertArgs(Localize.GetString("Error"), ex.Message, null, Localize.GetString("OK")));
+                return;
+            }
+            finally
+            {
+                IsBusy = false;
+            }
             Globals.Instance.Data = data;
 
             var vm = new DownloadModulesViewModel();

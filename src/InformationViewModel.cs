@@ -83,28 +83,34 @@ namespace CMSMobile
 
             System.Threading.Tasks.Task.Run(() =>
             {
-                var latest = UpdateServiceProvider.GetLatestVersion();
-                // The installed version string must parse as a Version; otherwise the worker task
-                // fails and IsBusy is never reset.
-                var version = new Version(Globals.Instance.Tools.GetVersion());
-
-                // An update is offered only when the published version is strictly newer.
-                if (latest > version)
+                try
                 {
-                    this.DisplayQuestion(string.Format(Localize.GetString("DownloadUpdateQuestion"), latest), (r) =>
+                    var latest = UpdateServiceProvider.GetLatestVersion();
+                    // The installed version string must parse as a Version; otherwise the check
+                    // fails like an unreachable service, with an error.
+                    var version = new Version(Globals.Instance.Tools.GetVersion());
+
+                    // An update is offered only when the published version is strictly newer.
+                    if (latest > version)
                     {
-                        if (r)
-                            Globals.Instance.Tools.ShowWebsite(Website);
-                    });
+                        this.DisplayQuestion(string.Format(Localize.GetString("DownloadUpdateQuestion"), latest), (r) =>
+                        {
+                            if (r)
+                                Globals.Instance.Tools.ShowWebsite(Website);
+                        });
+                    }
+                    else
+                    {
+                        this.DisplayMessage(Localize.GetString("VersionUpToDate"));
+                    }
                 }
-                else
+                catch (Exception ex)
                 {
-                    this.DisplayMessage(Localize.GetString("VersionUpToDate"));
+                    this.DisplayError(ex.Message);
                 }
 
-                // Set from the worker thread, so the property change and command refresh also
-                // happen off the UI thread.
-                IsBusy = false;
+                // Set on the UI thread, so the property change and command refresh happen there.
+                Device.BeginInvokeOnMainThread(() => IsBusy = false);
             });
         }
 

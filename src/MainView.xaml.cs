@@ -44,14 +44,15 @@ namespace CMSMobile
 
             if (this.BindingContext is MainViewModel && firstStart)
             {
+                // Cleared before the startup tasks start, so a page that appears again while they
+                // run does not start them a second time.
+                firstStart = false;
+
                 // Runs off the UI thread so the page stays responsive and can show the busy and
                 // progress bindings.
                 System.Threading.Tasks.Task.Run(() =>
                 {
                     (this.BindingContext as MainViewModel).DoStartupTasks();
-
-                    // Cleared only after the startup tasks finish.
-                    firstStart = false;
                 });
             }
         }

@@ -478,8 +478,8 @@ namespace CMSMobile
         public Command CheckForUpdatesCommand { get; }
 
         /// <summary>
-        /// Runs the version check off the UI thread; IsBusy stays true until the user declines, no
-        /// update exists, or the download completes.
+        /// Runs the version check off the UI thread; IsBusy stays true until the check fails, the
+        /// user declines, no update exists, or the download completes.
         /// </summary>
         private void CheckForUpdatesCommandExecute()
         {
@@ -491,8 +491,20 @@ namespace CMSMobile
 
                 // GetLatestVersion and GetDownloadURI are called statically; the instance created
                 // above is used only for the download and its events.
-                var latestVersion = UpdateServiceProvider.GetLatestVersion();
-                var thisVersion = new Version(Globals.Instance.Tools.GetVersion());
+                Version latestVersion, thisVersion;
+                try
+                {
+                    latestVersion = UpdateServiceProvider.GetLatestVersion();
+                    thisVersion = new Version(Globals.Instance.Tools.GetVersion());
+                }
+                catch (Exception ex)
+                {
+                    // A check that cannot be made is reported and leaves the page usable.
+                    DisplayError(ex.Message);
+                    IsBusy = false;
+                    RefreshCommands();
+                    return;
+                }
 
                 // Version comparison goes field by field, so 1.10 counts as newer than 1.9.
                 if (latestVersion > thisVersion)
@@ -583,7 +595,7 @@ namespace CMSMobile
                             RefreshCommands();
                             // Saving runs off the UI thread; CloseApp is called only after
                             // SaveData returns, and a failed save shows an error and keeps the app
-                            // open.
+                            // open and usable.
                             await Task.Run(() =>
                             {
                                 SaveLocalData(() =>
@@ -591,6 +603,8 @@ namespace CMSMobile
                                     Globals.Instance.Tools.CloseApp();
                                 });
                             });
+                            IsBusy = false;
+                            RefreshCommands();
                         }
                         else
                         {
@@ -687,10 +701,18 @@ namespace CMSMobile
                         Task.Run(() =>
                         {
                             // Loads on a worker thread; projectLoaded is set only after Data is
-                            // replaced, so commands never see the new flag with old data.
-                            Globals.Instance.Data = dataManager.LoadData();
-                            projectLoaded = true;
-                            OnPropertyChanged(nameof(ProjectName));
+                            // replaced, so commands never see the new flag with old data. A load
+                            // that fails is reported and leaves no project loaded.
+                            try
+                            {
+                                Globals.Instance.Data = dataManager.LoadData();
+                                projectLoaded = true;
+                                OnPropertyChanged(nameof(ProjectName));
+                            }
+                            catch (Exception ex)
+                            {
+                                DisplayError(ex.Message);
+                            }
                             IsBusy = false;
                             RefreshCommands();
                         });

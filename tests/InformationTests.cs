@@ -29,7 +29,11 @@ namespace CMSMobile.Tests
             session.OnMain(() => ((TapGestureRecognizer)website.GestureRecognizers[0]).Command.Execute(null));
             Assert.Equal(new[] { session.OnMain(() => website.Text) }, session.Phone.Tools.Websites);
 
-            // The stand-in offers 2.0.0: up to date with 2.0.0, asked for and opened with 1.9.
+            // The stand-in offers 2.0.0: up to date with 2.0.0, asked for and opened with 1.9. The
+            // button is turned off and on again on the main thread.
+            var check = session.Button("Check for updates");
+            var offMain = 0;
+            check.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(Button.IsEnabled) && !session.Phone.MainThread.IsCurrent) offMain++; };
             session.Tap("Check for updates");
             session.Answer("latest version", false);
             session.WaitUntil(() => session.IsEnabled("Check for updates"), "The check did not end");
@@ -37,6 +41,14 @@ namespace CMSMobile.Tests
             session.Tap("Check for updates");
             session.Answer("Version 2.0.0 is available", true);
             session.WaitUntil(() => session.Phone.Tools.Websites.Count == 2, "The website was not opened");
+            session.WaitUntil(() => session.IsEnabled("Check for updates"), "The check did not end");
+            Assert.Equal(0, offMain);
+
+            // An unreachable service is reported, and the page stays usable.
+            session.StopServer();
+            session.Tap("Check for updates");
+            Assert.Equal("Error", session.Alert("").Title);
+            session.WaitUntil(() => session.IsEnabled("Check for updates"), "The failed check left the page busy");
 
             session.Tap("OK");
             session.WaitForPage<MainView>();
@@ -63,6 +75,12 @@ namespace CMSMobile.Tests
             Assert.Equal(expected, File.ReadAllBytes(file));
             Assert.Equal(1.0, progress.Last());
             session.WaitUntil(() => session.IsEnabled("Download") && !viewModel.ProgressVisible, "Still busy");
+
+            // An unreachable service is reported, and the main page stays usable.
+            session.StopServer();
+            session.Tap("Check for updates");
+            Assert.Equal("Error", session.Alert("").Title);
+            session.WaitUntil(() => session.IsEnabled("Download"), "The failed check left the main page busy");
         }
     }
 }

@@ -33,6 +33,18 @@ namespace CMSMobile.Tests
                 if (e.PropertyName == nameof(MainViewModel.Progress)) lock (progress) progress.Add(viewModel.Progress);
             };
 
+            // A store that cannot be written is reported, and the app stays open and usable.
+            using (var store = new SQLite.SQLiteConnection(session.Phone.Tools.DBPath))
+            {
+                store.Execute("BEGIN EXCLUSIVE");
+                session.Tap("Exit");
+                session.Answer("really want to exit", true);
+                session.Answer("save the project", true);
+                Assert.Equal("Error", session.Alert("locked").Title);
+                session.WaitUntil(() => session.IsEnabled("Exit"), "The failed save left the main page busy");
+            }
+            Assert.False(session.Phone.Tools.Closed.IsCompleted);
+
             session.Tap("Exit");
             session.Answer("really want to exit", true);
             session.Answer("save the project", true);
@@ -66,6 +78,18 @@ namespace CMSMobile.Tests
             session.WaitForPage<UploadView>();
             session.Tap("Upload");
             session.WaitUntil(() => !data.SynchronizationRequired && session.IsEnabled("OK"), "The changes were not sent");
+
+            // A store that cannot be read is reported, and no project is loaded.
+            session.Restart();
+            var question = session.Alert("is saved");
+            using (var store = new SQLite.SQLiteConnection(session.Phone.Tools.DBPath))
+            {
+                store.Execute("DROP TABLE Photo");
+            }
+            question.Answer(true);
+            Assert.Equal("Error", session.Alert("no such table").Title);
+            session.WaitUntil(() => session.IsEnabled("Download"), "The failed load left the main page busy");
+            Assert.False(session.IsEnabled("Upload"));
 
             // No: the store is cleared and the question not asked again.
             session.Restart();

@@ -23,22 +23,15 @@ namespace CMSMobile.Helpers.Tools
         public event EventHandler<ItemEventArgs<string>> DownloadComplete;
 
         /// <summary>
-        /// The version that the service offers (its "version" answers e.g. "1.4.0"), or null when
-        /// the service cannot be asked.
+        /// The version that the service offers (its "version" answers e.g. "1.4.0"); throws when
+        /// the service cannot be asked, so the caller can report it.
         /// </summary>
         public static Version GetLatestVersion()
         {
-            try
+            using (WebClient webClient = new WebClient())
             {
-                using (WebClient webClient = new WebClient())
-                {
-                    string version = webClient.DownloadString(new Uri(GetServiceURI(), "version"));
-                    return Version.Parse(version.Trim().Trim('"'));
-                }
-            }
-            catch (Exception)
-            {
-                return null;
+                string version = webClient.DownloadString(new Uri(GetServiceURI(), "version"));
+                return Version.Parse(version.Trim().Trim('"'));
             }
         }
 
