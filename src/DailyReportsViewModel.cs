@@ -214,7 +214,8 @@ namespace CMSMobile
                 // selected either way, so the editor opens on it.
                 if (FilterDelegate(newDailyReport))
                 {
-                    DailyReports.Add(newDailyReport);
+                    // It takes its place in the newest-first order that Search gives.
+                    DailyReports.Insert(DailyReports.Count(x => x.Day >= newDailyReport.Day), newDailyReport);
                 }
                 SelectedDailyReport = newDailyReport;
 
@@ -260,8 +261,9 @@ namespace CMSMobile
                 DailyReport newDailyReport = _data.CopyDailyReport(vm.SelectedDate.Date, SelectedDailyReport);
                 _allDailyReports.Add(newDailyReport);
 
-                // Unlike add, the copy is always shown and selected, whatever the filters.
-                DailyReports.Add(newDailyReport);
+                // Unlike add, the copy is always shown and selected, whatever the filters, in its
+                // place in the newest-first order.
+                DailyReports.Insert(DailyReports.Count(x => x.Day >= newDailyReport.Day), newDailyReport);
                 OnPropertyChanged("DailyReports");
                 SelectedDailyReport = newDailyReport;
 

@@ -184,10 +184,11 @@ namespace CMSMobile
                 var photo = data.AddPhotoFromFile(fileName, SelectedPhoto);
                 _allPhotos.Add(photo);
                 // A new photo that does not match the active filters is kept in the full list but
-                // not shown or selected.
+                // not shown or selected; one that does takes its place in the newest-first order
+                // that Search gives.
                 if (FilterDelegate(photo))
                 {
-                    Photos.Add(photo);
+                    Photos.Insert(Photos.Count(x => x.PhotoTaken >= photo.PhotoTaken), photo);
                     SelectedPhoto = photo;
                 }
                 // The new photo's ID is returned to the photo capture callback.

@@ -136,21 +136,26 @@ namespace CMSMobile
             }
             else if (scrollView == ColumnHeaderScrollViewer)
             {
-                MainScrollViewer.ScrollToAsync(e.ScrollX, 0, true);
+                MainScrollViewer.ScrollToAsync(e.ScrollX, MainScrollViewer.ScrollY, true);
             }
             else if (scrollView == RowHeaderScrollViewer)
             {
-                MainScrollViewer.ScrollToAsync(0, e.ScrollY, true);
+                MainScrollViewer.ScrollToAsync(MainScrollViewer.ScrollX, e.ScrollY, true);
             }
         }
 
         /// <summary>
-        /// Each branch recolours every cell. A matching cell turns blue and all others turn white,
-        /// so only the kind of selection that changed last is shown.
+        /// Each selection branch recolours every cell. A matching cell turns blue and all others
+        /// turn white, so only the kind of selection that changed last is shown. An edited row or
+        /// column lays the grid out again.
         /// </summary>
         private void ViewModel_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == nameof(QCPivotTableViewModel.SelectedItem))
+            if (e.PropertyName == nameof(QCPivotTableViewModel.Locations) || e.PropertyName == nameof(QCPivotTableViewModel.Checks))
+            {
+                LayOut(BindingContext as QCPivotTableViewModel);
+            }
+            else if (e.PropertyName == nameof(QCPivotTableViewModel.SelectedItem))
             {
                 foreach (var child in MainGrid.Children.OfType<MyContentView>())
                     child.BackgroundColor = (BindingContext as QCPivotTableViewModel).SelectedItem != null && child.BindingContext == (BindingContext as QCPivotTableViewModel).SelectedItem ? Color.Blue : Color.White;

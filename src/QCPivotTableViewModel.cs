@@ -75,9 +75,9 @@ namespace CMSMobile
                     }
                 };
             }
-            // Reading Locations builds the lazy list, unsorted and in item order; this loop then
-            // finds every pair already present and adds nothing, so rows keep item order rather
-            // than FullName order.
+            // The list starts empty here, so this loop fills it and rows come in FullName order
+            // rather than the item order the lazy getter would give.
+            locations = new List<Tuple<WBSItem, string>>();
             foreach (var item in from x in items where x.WBSItem != null orderby x.WBSItem.FullName select x)
             {
                 // Rows are unique by WBSItem reference plus location, so two items with the same
@@ -355,20 +355,25 @@ namespace CMSMobile
             var vm = new SelectLocationViewModel(SelectedLocation.Item1, SelectedLocation.Item2);
             vm.OKSelected += (sender, e) =>
             {
-                if (Locations.Any(x => x.Item1.ID == vm.SelectedWBSItem.ID && x.Item2 == vm.Location))
+                // The row being edited is no duplicate of itself.
+                if (Locations.Any(x => x != SelectedLocation && x.Item1.ID == vm.SelectedWBSItem.ID && x.Item2 == vm.Location))
                 {
                     vm.DisplayMessage(Localize.GetString("ItemAlreadyAdded"));
                     return;
                 }
 
                 // Items are matched by WBS ID and location; the Locations entry and the selection
-                // keep the old pair and no event is raised.
+                // take the new pair, and the view lays the grid out again.
                 var items1 = items.Where(x => x.WBSItem != null && x.WBSItem.ID == SelectedLocation.Item1.ID && x.Location == SelectedLocation.Item2);
                 foreach (var item in items1)
                 {
                     item.WBSItem = data.FindWBSItem(vm.SelectedWBSItem.ID);
                     item.Location = vm.Location;
                 }
+                var index = Locations.IndexOf(SelectedLocation);
+                Locations[index] = new Tuple<WBSItem, string>(vm.SelectedWBSItem, vm.Location);
+                OnPropertyChanged(nameof(Locations));
+                SelectedLocation = Locations[index];
             };
 			var page = ViewFactory.CreatePage(vm);
 			Navigation.PushModal(page);
@@ -460,19 +465,23 @@ namespace CMSMobile
             var vm = new GetTextViewModel(Localize.GetString("GetCheck"), Localize.GetString("Check"), SelectedCheck);
             vm.OKSelected += (sender, e) =>
             {
-                if (Checks.Contains(vm.Text))
+                // The column being edited is no duplicate of itself.
+                if (vm.Text != SelectedCheck && Checks.Contains(vm.Text))
                 {
                     vm.DisplayMessage(Localize.GetString("ItemAlreadyAdded"));
                     return;
                 }
 
-                // Only the items are renamed; Checks and SelectedCheck keep the old name and no
-                // event tells the view.
+                // The items, Checks and SelectedCheck take the new name, and the view lays the
+                // grid out again.
                 var items1 = items.Where(x => x.Check == SelectedCheck);
                 foreach (var item in items1)
                 {
 					item.Check = vm.Text;
                 }
+                Checks[Checks.IndexOf(SelectedCheck)] = vm.Text;
+                OnPropertyChanged(nameof(Checks));
+                SelectedCheck = vm.Text;
             };
 			var page = ViewFactory.CreatePage(vm);
 			Navigation.PushModal(page);

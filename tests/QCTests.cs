@@ -231,6 +231,25 @@ namespace CMSMobile.Tests
             AddColumn(session, "Fixing distance");
             grid = Grid(session);
             Assert.Equal((2, 2, 4), (grid.Rows.Length, grid.Columns.Length, grid.Cells.Length));
+
+            // An edited row or column keeps its cells under the new header.
+            TapView(session, grid.Rows.Single(x => ((System.Tuple<WBSItem, string>)x.BindingContext).Item2 == "Hall"));
+            session.Tap("Edit row");
+            session.WaitForPage<SelectLocationView>();
+            session.Type(0, "Foyer");
+            session.Tap("OK");
+            session.WaitForPage<QCPivotTableView>();
+            grid = Grid(session);
+            Assert.Equal(new[] { "Foyer", "Room 0.12" }, grid.Rows.Select(x => ((System.Tuple<WBSItem, string>)x.BindingContext).Item2).OrderBy(x => x));
+            TapView(session, grid.Columns.Single(x => (string)x.BindingContext == "Fixing distance"));
+            session.Tap("Edit column");
+            session.WaitForPage<GetTextView>();
+            session.Type(0, "Fixing gap");
+            session.Tap("OK");
+            session.WaitForPage<QCPivotTableView>();
+            grid = Grid(session);
+            Assert.Equal(new[] { "Bolt torque", "Fixing gap" }, grid.Columns.Select(x => (string)x.BindingContext).OrderBy(x => x));
+            Assert.Equal(4, grid.Cells.Length);
             foreach (var cell in grid.Cells)
             {
                 var row = grid.Rows.Single(x => ((System.Tuple<WBSItem, string>)x.BindingContext).Item2 == ((QCItem)cell.Tag).Location);
