@@ -1,142 +1,47 @@
-using CMSMobile.Helpers.Controls;
-using System.Collections.Generic;
-using System.Linq;
+using System;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+using CMSMobile.Helpers;
+using CMSMobile.Helpers.Tools;
 
 namespace CMSMobile
 {
-	public class PhotoViewModel : ProjectViewModelBase
+	[XamlCompilation(XamlCompilationOptions.Compile)]
+	public partial class PhotoView : ContentPage
 	{
-		#region Private
-
-		private readonly Data data;
-
-		private PickerItemBase _selectedWBSItem;
-		private PickerItemBase _selectedEmployee;
-
-		#endregion
-
-		#region Constructor
-
-		public PhotoViewModel(Photo photo)
+		public PhotoView ()
 		{
-			data = Globals.Instance.Data;
-
-			Photo = photo;
-			
-			Employees = new List<PickerItemBase>();
-
-			foreach (var employee in data.Employees.OrderBy(x => x.Name))
+			// XAML load failures become an alert instead of an exception, so the page still opens.
+			try
 			{
-				Employees.Add(new PickerItem<Employee>(employee));
-
-				if (Photo.PhotoTakenByID == employee.ID)
-				{
-					_selectedEmployee = Employees.Last();
-				}
+				InitializeComponent ();
+			}
+			catch(Exception ex)
+			{
+				DisplayAlert(Localize.GetString("Error"), ex.Message, Localize.GetString("OK"));
 			}
 
-			// The leading empty entry lets the user clear the WBS item; selecting it sets
-			// Photo.WBSItem to null.
-			WBSItems = new List<PickerItemBase> { new EmptyPickerItem(null) };
-
-			foreach (var item in data.GetAllWBSItems().Where(x => x.ObjectState != ObjectState.Deleted))
-			{
-				WBSItems.Add(new PickerItem<WBSItem>(item));
-
-				if (Photo.WBSItem == item)
-				{
-					_selectedWBSItem = WBSItems.Last();
-				}
-			}
-
-			// Any property change on an unsaved or deleted photo keeps its state, so new rows stay
-			// inserts and deleted rows are not revived.
-			Photo.PropertyChanged += (sender, e) =>
-			{
-				var item = sender as IEditableDatabaseItem;
-
-				if (item != null && item.ObjectState != ObjectState.New && item.ObjectState != ObjectState.Deleted)
-				{
-					item.ObjectState = ObjectState.Modified;
-				}
-
-				// Clear is only enabled while PhotoTaken has a value, so its state must be
-				// re-queried whenever that property changes.
-				if (e.PropertyName == "PhotoTaken")
-				{
-					ClearPhotoTakenCommand.ChangeCanExecute();
-				}
-			};
-
-			// With no matching WBS item the empty entry is selected, which also writes null into
-			// Photo.WBSItem.
-			if (_selectedWBSItem == null && WBSItems.Any())
-			{
-				SelectedWBSItem = WBSItems.First();
-			}
-
-			OKCommand = new Command(param => OKCommandExecute());
-			ClearPhotoTakenCommand = new Command(param => ClearPhotoTakenCommandExecute(), param => ClearPhotoTakenCommandCanExecute);
 		}
 
-		#endregion
+        /// <summary>
+        /// The view model is attached on each appearance and paired with the detach in
+        /// OnDisappearing.
+        /// </summary>
+        protected override void OnAppearing()
+        {
+            // Attach the view model to this page
+            this.Subscribe<PhotoViewModel>();
 
-		#region Public
+            base.OnAppearing();
+        }
 
-		public Photo Photo { get; }
+        protected override void OnDisappearing()
+        {
+            // Clean up this view model
+            this.Unsubscribe<PhotoViewModel>();
 
-		public List<PickerItemBase> Employees { get; }
-
-		public PickerItemBase SelectedEmployee
-		{
-			get => _selectedEmployee;
-
-			set
-			{
-				if (_selectedEmployee != value)
-				{
-					_selectedEmployee = value;
-
-					// Any selection that is not an employee entry sets PhotoTakenBy to null.
-					Photo.PhotoTakenBy = (_selectedEmployee as PickerItem<Employee>)?.Item;
-				}
-			}
-		}
-
-		public List<PickerItemBase> WBSItems { get; }
-
-		public PickerItemBase SelectedWBSItem
-		{
-			get => _selectedWBSItem;
-
-			set
-			{
-				if (_selectedWBSItem != value)
-				{
-					_selectedWBSItem = value;
-
-					Photo.WBSItem = _selectedWBSItem is EmptyPickerItem ? null : (_selectedWBSItem as PickerItem<WBSItem>).Item;
-				}
-			}
-		}
-
-		public Command OKCommand { get; }
-
-		private void OKCommandExecute()
-		{
-			Navigation.Pop();
-		}
-
-		public Command ClearPhotoTakenCommand { get; }
-
-		private void ClearPhotoTakenCommandExecute()
-		{
-			Photo.PhotoTaken = null;
-		}
-
-		private bool ClearPhotoTakenCommandCanExecute => Photo.PhotoTaken.HasValue;
-
-		#endregion
-	}
+            base.OnDisappearing();
+        }
+    }
 }

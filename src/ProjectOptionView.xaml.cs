@@ -1,55 +1,39 @@
-using System.ComponentModel;
+using CMSMobile.Helpers.Tools;
+using System;
 using Xamarin.Forms;
-
 namespace CMSMobile
 {
-	public class ProjectOptionViewModel : ViewModelBase
-	{
-		#region Constructor
+    public partial class ProjectOptionView : ContentPage
+    {
+        public ProjectOptionView()
+        {
+            try
+            {
+             
+                InitializeComponent();
+               
+            }
+            catch (Exception e)
+            {
+                // Load errors are shown to the user rather than thrown from the constructor.
+                DisplayAlert(Localize.GetString("Error"), e.Message, Localize.GetString("OK"));
+            }
+          
+        }
 
-		public ProjectOptionViewModel(IOption option, string title, string description)
-		{
-			Option = option;
 
-			Title = title;
-			Description = description;
+        protected override void OnAppearing()
+        {
+            // Paired with the unsubscribe in OnDisappearing, so this page handles view model
+            // messages only while it is visible.
+            this.Subscribe<ProjectOptionViewModel>();
+            base.OnAppearing();
+        }
 
-			// Only editable database items track state; other options are shown and edited without
-			// it.
-			if (Option is EditableDatabaseItem)
-			{
-				(Option as EditableDatabaseItem).PropertyChanged += (sender, e) =>
-				{
-					var item = sender as IEditableDatabaseItem;
-
-					// New and Deleted are kept as they are, so only existing rows are marked as
-					// modified.
-					if (item != null && item.ObjectState != ObjectState.New && item.ObjectState != ObjectState.Deleted)
-					{
-						item.ObjectState = ObjectState.Modified;
-					}
-				};
-			}
-
-			OKCommand = new Command(param => OKCommandExecute());
-		}
-
-		#endregion
-
-		#region Public
-
-		public string Title { get; private set; }
-		public string Description { get; private set; }
-
-		public IOption Option { get; }
-
-		public Command OKCommand { get; }
-
-		private void OKCommandExecute()
-		{
-			Navigation.Pop();
-		}
-
-		#endregion
-	}
+        protected override void OnDisappearing()
+        {
+            this.Unsubscribe<ProjectOptionViewModel>();
+            base.OnDisappearing();
+        }
+    }
 }
