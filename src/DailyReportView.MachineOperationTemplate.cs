@@ -7,46 +7,46 @@ namespace CMSMobile
     {
 
 
-        #region Equipment Item Template
+        #region Machine Operation Item Template
         /// <summary>
         /// Builds four columns with widths in the ratio 2:2:1:1, so on a 300-unit row the company
         /// and machine get 100 each and the number and hours get 50 each.
         /// </summary>
-        private static DataTemplate CreateEquipmentItemTemplate()
+        private static DataTemplate CreateMachineOperationTemplate()
         {
             return new DataTemplate(() =>
             {
-                Grid ItemGrid = new Grid();
-                ItemGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(2, GridUnitType.Star) });
-                ItemGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(2, GridUnitType.Star) });
-                ItemGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
-                ItemGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+                Grid grid = new Grid();
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(2, GridUnitType.Star) });
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(2, GridUnitType.Star) });
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
 
-                Label CompanyLabel = new Label();
+                Label companyLabel = new Label();
                 // The company label stays in column 0 because no column is set for it.
-                CompanyLabel.SetBinding(Label.TextProperty, "Company.Name");
-                CompanyLabel.SetDynamicResource(Label.FontSizeProperty, "SmallFontSize");
-                ItemGrid.Children.Add(CompanyLabel);
+                companyLabel.SetBinding(Label.TextProperty, "Company.Name");
+                companyLabel.SetDynamicResource(Label.FontSizeProperty, "SmallFontSize");
+                grid.Children.Add(companyLabel);
 
-                Label MachineLabel = new Label();
-                MachineLabel.SetBinding(Label.TextProperty, "Machine.Name");
-                Grid.SetColumn(MachineLabel, 1);
-                MachineLabel.SetDynamicResource(Label.FontSizeProperty, "SmallFontSize");
-                ItemGrid.Children.Add(MachineLabel);
+                Label machineLabel = new Label();
+                machineLabel.SetBinding(Label.TextProperty, "Machine.Name");
+                Grid.SetColumn(machineLabel, 1);
+                machineLabel.SetDynamicResource(Label.FontSizeProperty, "SmallFontSize");
+                grid.Children.Add(machineLabel);
 
-                Label NumberLabel = new Label();
-                NumberLabel.SetBinding(Label.TextProperty, "Number");
-                Grid.SetColumn(NumberLabel, 2);
-                NumberLabel.SetDynamicResource(Label.FontSizeProperty, "SmallFontSize");
-                ItemGrid.Children.Add(NumberLabel);
+                Label numberLabel = new Label();
+                numberLabel.SetBinding(Label.TextProperty, "Number");
+                Grid.SetColumn(numberLabel, 2);
+                numberLabel.SetDynamicResource(Label.FontSizeProperty, "SmallFontSize");
+                grid.Children.Add(numberLabel);
 
-                Label HoursLabel = new Label();
-                HoursLabel.SetBinding(Label.TextProperty, "Hours");
-                Grid.SetColumn(HoursLabel, 3);
-                HoursLabel.SetDynamicResource(Label.FontSizeProperty, "SmallFontSize");
-                ItemGrid.Children.Add(HoursLabel);
+                Label hoursLabel = new Label();
+                hoursLabel.SetBinding(Label.TextProperty, "Hours");
+                Grid.SetColumn(hoursLabel, 3);
+                hoursLabel.SetDynamicResource(Label.FontSizeProperty, "SmallFontSize");
+                grid.Children.Add(hoursLabel);
 
-                return new ViewCell { View = ItemGrid };
+                return new ViewCell { View = grid };
             });
         }
         #endregion

@@ -1,6 +1,5 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using CMSMobile.Helpers;
 
 namespace CMSMobile
 {
@@ -8,11 +7,11 @@ namespace CMSMobile
     {
         /// <summary>
         /// Expression-bodied property: each read builds a new DataTemplate, and the template calls
-        /// CreateReportItemCell once per cell it realizes, so no views are shared between rows.
+        /// CreateMaterialDeliveryCell once per cell it realizes, so no views are shared between rows.
         /// </summary>
-        private static DataTemplate ReportItemTemplate => new DataTemplate(CreateReportItemCell);
+        private static DataTemplate MaterialDeliveryTemplate => new DataTemplate(CreateMaterialDeliveryCell);
 
-        private static ViewCell CreateReportItemCell()
+        private static ViewCell CreateMaterialDeliveryCell()
         {
             var grid = new Grid
             {

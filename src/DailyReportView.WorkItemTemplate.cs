@@ -1,5 +1,4 @@
 using Xamarin.Forms;
-using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.Xaml;
 
 namespace CMSMobile
@@ -7,10 +6,10 @@ namespace CMSMobile
     public partial class DailyReportView : TabbedPage
     {
         /// <summary>
-        /// Builds the cell template for one daily report: row 0 holds company, work item and
+        /// Builds the cell template for one work item: row 0 holds company, WBS item and
         /// location in three equal columns, row 1 holds the description spanning all three.
         /// </summary>
-        private DataTemplate CreateDailyReportItemTemplate()
+        private DataTemplate CreateWorkItemTemplate()
         {
             // The factory runs once per cell created, so every cell gets its own labels and grid.
             return new DataTemplate(() =>

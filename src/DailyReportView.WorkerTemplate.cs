@@ -4,14 +4,14 @@ namespace CMSMobile
 {
     public partial class DailyReportView : TabbedPage
     {
-        private sealed partial class CompanyStaffTemplate
+        private sealed class WorkerTemplate
         {
             /// <summary>
             /// Builds one list row for a company: a ViewCell holding a nine-column grid, the name
             /// in column 0 and one headcount per column 1 to 8. Returns object, so callers get the
             /// ViewCell untyped.
             /// </summary>
-            internal object LoadDataTemplate()
+            internal object CreateWorkerCell()
             {
                 Grid grid = new Grid();
                 // The name column takes 4 star shares and each count 1, so the name gets 4/12 of
@@ -24,22 +24,22 @@ namespace CMSMobile
                     grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
                 }
 
-                AddCell(grid, "Company.Name", 0);
-                AddCell(grid, "Supervisors", 1);
-                AddCell(grid, "SiteManagers", 2);
-                AddCell(grid, "Foremen", 3);
-                AddCell(grid, "Craftsmen", 4);
-                AddCell(grid, "Workers", 5);
-                AddCell(grid, "Helpers", 6);
-                AddCell(grid, "Machinists", 7);
-                AddCell(grid, "Others", 8);
+                AddLabel(grid, "Company.Name", 0);
+                AddLabel(grid, "Supervisors", 1);
+                AddLabel(grid, "SiteManagers", 2);
+                AddLabel(grid, "Foremen", 3);
+                AddLabel(grid, "Craftsmen", 4);
+                AddLabel(grid, "Workers", 5);
+                AddLabel(grid, "Helpers", 6);
+                AddLabel(grid, "Machinists", 7);
+                AddLabel(grid, "Others", 8);
 
                 ViewCell viewCell = new ViewCell();
                 viewCell.View = grid;
                 return viewCell;
             }
 
-            private static void AddCell(Grid grid, string path, int column)
+            private static void AddLabel(Grid grid, string path, int column)
             {
                 Label label = new Label();
                 label.SetBinding(Label.TextProperty, path);

@@ -1,8 +1,5 @@
 using CMSMobile.Helpers.Tools;
-using Newtonsoft.Json;
 using System;
-using System.Text;
-using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -20,10 +17,10 @@ namespace CMSMobile
             try
             {
                 InitializeComponent();
-                listViewWorkers.ItemTemplate = new DataTemplate(new CompanyStaffTemplate().LoadDataTemplate);
-                listViewWorkItems.ItemTemplate = CreateDailyReportItemTemplate();
-                listViewMachineOperations.ItemTemplate = CreateEquipmentItemTemplate();
-                listViewMaterialDeliveries.ItemTemplate = ReportItemTemplate;
+                listViewWorkers.ItemTemplate = new DataTemplate(new WorkerTemplate().CreateWorkerCell);
+                listViewWorkItems.ItemTemplate = CreateWorkItemTemplate();
+                listViewMachineOperations.ItemTemplate = CreateMachineOperationTemplate();
+                listViewMaterialDeliveries.ItemTemplate = MaterialDeliveryTemplate;
             }
             catch (Exception ex)
             {
