@@ -118,7 +118,7 @@ namespace CMSMobile
 
             ClearTimeCommand = new Command(param => ClearTimeCommandExecute(), param => ClearTimeCommandCanExecute);
 
-            LookupWeatherCommand = new Command(param => LookupWeatherExecute());
+            LookupWeatherCommand = new Command(param => LookupWeatherCommandExecute());
         }
         #endregion
 
@@ -475,7 +475,7 @@ namespace CMSMobile
 
         public ICommand LookupWeatherCommand { get; }
 
-        private void LookupWeatherExecute()
+        private void LookupWeatherCommandExecute()
         {
             // The lookup is tied to the report's day, so the weather fetched belongs to that date
             // and not to today.
@@ -487,10 +487,10 @@ namespace CMSMobile
                 // If the lookup returned no data, the view model's values are still null, and
                 // these assignments clear whatever the report held before.
                 DailyReport.Weather = vm.LookupConditions;
-                DailyReport.TemperatureMin = SetValue(vm.TemperatureMin);
-                DailyReport.TemperatureMax = SetValue(vm.TemperatureMax);
-                DailyReport.Precipitation = SetValue(vm.Precipitation);
-                DailyReport.WindSpeed = SetValue(vm.WindSpeed);
+                DailyReport.TemperatureMin = RoundToNullableInt(vm.TemperatureMin);
+                DailyReport.TemperatureMax = RoundToNullableInt(vm.TemperatureMax);
+                DailyReport.Precipitation = RoundToNullableInt(vm.Precipitation);
+                DailyReport.WindSpeed = RoundToNullableInt(vm.WindSpeed);
             };
 
             var page = ViewFactory.CreatePage(vm);
@@ -504,7 +504,7 @@ namespace CMSMobile
         /// Math.Round rounds halves to the nearest even number, so 2.5 becomes 2, 3.5 becomes 4 and
         /// -0.4 becomes 0.
         /// </summary>
-        private static int? SetValue(double? source)
+        private static int? RoundToNullableInt(double? source)
         {
             return source.HasValue ? Convert.ToInt32(Math.Round(source.Value)) : (int?)null;
         }

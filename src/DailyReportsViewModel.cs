@@ -65,16 +65,16 @@ namespace CMSMobile
                 new EmptyPickerItem()
             };
 
-            foreach (WBSItem WBSItem in _data.GetAllWBSItems().Where(x => x.ObjectState != ObjectState.Deleted))
+            foreach (WBSItem wbsItem in _data.GetAllWBSItems().Where(x => x.ObjectState != ObjectState.Deleted))
             {
-                FilterWBSItems.Add(new PickerItem<WBSItem>(WBSItem));
+                FilterWBSItems.Add(new PickerItem<WBSItem>(wbsItem));
             }
 
             SelectedWBSItem = FilterWBSItems.First();
 
             #endregion
 
-            OKCommand = new Command(param => OkCommandExecute());
+            OKCommand = new Command(param => OKCommandExecute());
             AddDailyReportCommand = new Command(param => AddDailyReportCommandExecute());
             CopyDailyReportCommand = new Command(param => CopyDailyReportCommandExecute(),
                                                  param => CopyDailyReportCommandCanExecute);  
@@ -169,7 +169,7 @@ namespace CMSMobile
         }
 
         public Command OKCommand { get; }
-        private void OkCommandExecute()
+        private void OKCommandExecute()
         {
             Navigation.Pop();
         }
@@ -388,7 +388,7 @@ namespace CMSMobile
             }
 
             if (SelectedWBSItem != null && !(SelectedWBSItem is EmptyPickerItem) &&
-                !cache.ReportWBSItems.Any(x => x == (SelectedWBSItem as PickerItem<WBSItem>).Item.ID))
+                !cache.ReportWBSItemIDs.Any(x => x == (SelectedWBSItem as PickerItem<WBSItem>).Item.ID))
             {
                 return false;
             }
@@ -405,7 +405,7 @@ namespace CMSMobile
             // duplicates, so {1,2} and {2,3} give {1,2,3}.
             cache.ReportCompanyIDs = report.WorkItems.Where(x => x.CompanyID.HasValue).Select(x => x.CompanyID.Value).ToList().Union( 
                                       report.Workers.Where(x => x.CompanyID.HasValue).Select(x => x.CompanyID.Value).ToList()).ToList(); 
-            cache.ReportWBSItems = report.WorkItems.Where(x => x.WBSItemID.HasValue).Select(x => x.WBSItemID.Value).ToList();            
+            cache.ReportWBSItemIDs = report.WorkItems.Where(x => x.WBSItemID.HasValue).Select(x => x.WBSItemID.Value).ToList();            
                                                
             return cache;
         }
@@ -414,7 +414,7 @@ namespace CMSMobile
         {
             public List<string> ReportDescriptions;
             public List<int> ReportCompanyIDs;
-            public List<int> ReportWBSItems;
+            public List<int> ReportWBSItemIDs;
         }
     }
 }

@@ -479,10 +479,10 @@ namespace CMSMobile
                 {
                     if (item.Workers != null)
                     {
-                        foreach (Worker work in item.Workers)
+                        foreach (Worker existingWorker in item.Workers)
                         {
-                            if (work.ID < id)
-                                id = work.ID;
+                            if (existingWorker.ID < id)
+                                id = existingWorker.ID;
                         }
                     }
                 }
@@ -990,10 +990,10 @@ namespace CMSMobile
                 {
                     if (item.QCItems != null)
                     {
-                        foreach (QCItem qcitem in item.QCItems)
+                        foreach (QCItem existingQCItem in item.QCItems)
                         {
-                            if (qcitem.ID < id)
-                                id = qcitem.ID;
+                            if (existingQCItem.ID < id)
+                                id = existingQCItem.ID;
                         }
                     }
                 }

@@ -146,18 +146,18 @@ namespace CMSMobile
 
     public Command AddDeficiencyCommand {get;}
     private void AddDeficiencyCommandExecute()
-     { Deficiency  itemViewModel = _data.AddDeficiency(SelectedDeficiency);
-       Page        itemView      = ViewFactory.CreatePage(new DeficiencyViewModel(itemViewModel));
+     { Deficiency  newDeficiency = _data.AddDeficiency(SelectedDeficiency);
+       Page        itemView      = ViewFactory.CreatePage(new DeficiencyViewModel(newDeficiency));
 
        Navigation.Push(itemView);
 
-       _allDeficiencies.Add(itemViewModel);
+       _allDeficiencies.Add(newDeficiency);
 
        // A new item that fails the active filters goes into the master list only, so it appears
        // once the filters change.
-       if(FilterDelegate(itemViewModel))
-        { Deficiencies.Add(itemViewModel);
-          SelectedDeficiency = itemViewModel;
+       if(FilterDelegate(newDeficiency))
+        { Deficiencies.Add(newDeficiency);
+          SelectedDeficiency = newDeficiency;
         }
      }
 

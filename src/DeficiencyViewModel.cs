@@ -264,11 +264,11 @@ namespace CMSMobile
                     Deficiency.DeficiencyCausers.Add(causer);
                 }
 
-                DeficiencyCauserViewModel newDevCausVM = new DeficiencyCauserViewModel(causer);
-                DeficiencyCauserVMs.Add(newDevCausVM);
+                DeficiencyCauserViewModel newCauserVM = new DeficiencyCauserViewModel(causer);
+                DeficiencyCauserVMs.Add(newCauserVM);
                 // Selecting the new row also enables RemoveCauserCommand through the
                 // SelectedDeficiencyCauserVM setter.
-                SelectedDeficiencyCauserVM = newDevCausVM;
+                SelectedDeficiencyCauserVM = newCauserVM;
             };
 
             Navigation.PushModal(page);

@@ -49,8 +49,7 @@ namespace CMSMobile
             dataManager.Progress += (object sender, ProgressEventArgs args) =>
             {
                 // The service reports percent from 0 to 100 and the bar expects 0 to 1; 50 becomes
-                // 0.5. Keep the 100 a double-valued division, or integer percents would truncate
-                // to 0.
+                // 0.5.
                 Progress = args.Progress / 100;
                 ProgressText = args.Message;
             };
@@ -130,7 +129,7 @@ namespace CMSMobile
             }
             catch (Exception e)
             {
-                MessagingCenter.Send(this, "Message", new DisplayAlertArgs(Localize.GetString("Error"), Localize.GetString("CannotConnect") + " " + e.Message, null, Localize.GetString("OK")));
+                MessagingCenter.Send(this, MessageKey, new DisplayAlertArgs(Localize.GetString("Error"), Localize.GetString("CannotConnect") + " " + e.Message, null, Localize.GetString("OK")));
             }
             finally
             {
@@ -254,7 +253,7 @@ namespace CMSMobile
             catch (Exception ex)
             {
                 Restore();
-                MessagingCenter.Send(this, "Message", new DisplayAlertArgs(Localize.GetString("Error"), ex.Message, null, Localize.GetString("OK")));
+                MessagingCenter.Send(this, MessageKey, new DisplayAlertArgs(Localize.GetString("Error"), ex.Message, null, Localize.GetString("OK")));
                 return;
             }
             finally
@@ -291,7 +290,7 @@ namespace CMSMobile
                 catch (Exception ex)
                 {
                     Restore();
-                    MessagingCenter.Send(this, "Message", new DisplayAlertArgs(Localize.GetString("Error"), ex.Message, null, Localize.GetString("OK")));
+                    MessagingCenter.Send(this, MessageKey, new DisplayAlertArgs(Localize.GetString("Error"), ex.Message, null, Localize.GetString("OK")));
                 }
                 finally
                 {
@@ -349,14 +348,14 @@ namespace CMSMobile
             }
             else
             {
-                var googleSearch = "";
+                var search = "";
 
                 if (!String.IsNullOrWhiteSpace(searchText))
-                    googleSearch = searchText.ToLower();
+                    search = searchText.ToLower();
 
                 // Case-insensitive substring match on the name; projects with no name are never
                 // shown while filtering.
-                Projects = originalProjects.Where(x => x.Name != null && x.Name.ToLower().Contains(googleSearch)).ToList();
+                Projects = originalProjects.Where(x => x.Name != null && x.Name.ToLower().Contains(search)).ToList();
             }
 
             OnPropertyChanged("Projects");

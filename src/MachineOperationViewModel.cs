@@ -48,10 +48,10 @@ namespace CMSMobile
             // Companies are listed by name. The current selection is matched with ==, which is
             // reference equality unless Company overloads it, so the entity has to be the same
             // instance that Data holds.
-            foreach (var entity in data.Companies.OrderBy(x => x.Name))
+            foreach (var company in data.Companies.OrderBy(x => x.Name))
             {
-                Companies.Add(new PickerItem<Company>(entity));
-                if (MachineOperation.Company == entity)
+                Companies.Add(new PickerItem<Company>(company));
+                if (MachineOperation.Company == company)
                     _selectedCompany = Companies.Last();
             }
 
@@ -60,10 +60,10 @@ namespace CMSMobile
             // Deleted machines are left out, so an operation whose machine was deleted ends up
             // with no selection and falls back to the first machine. Companies are not filtered
             // this way.
-            foreach (var entity in data.Machines.Where(_ => _.ObjectState != ObjectState.Deleted).OrderBy(x => x.Name))
+            foreach (var machine in data.Machines.Where(_ => _.ObjectState != ObjectState.Deleted).OrderBy(x => x.Name))
             {
-                Machines.Add(new PickerItem<Machine>(entity));
-                if (MachineOperation.Machine == entity)
+                Machines.Add(new PickerItem<Machine>(machine));
+                if (MachineOperation.Machine == machine)
                     _selectedMachine = Machines.Last();
             }
 

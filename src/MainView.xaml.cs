@@ -21,8 +21,7 @@ namespace CMSMobile
                 DisplayAlert(Localize.GetString("Error"), e.Message, Localize.GetString("OK"));
             }
 
-            var viewModel = new MainViewModel();
-            BindingContext = viewModel;
+            BindingContext = new MainViewModel();
            
             // Avoid ability to navigate back
             NavigationPage.SetHasBackButton(this, false);

@@ -687,7 +687,7 @@ namespace CMSMobile
                 Progress = args.Progress / 100d;
                 ProgressText = args.Message;
             };
-            var localProject = dataManager.LocalProject;
+            var localProject = dataManager.LocalProjectName;
             // A blank name means no saved project, so nothing is asked.
             if (!string.IsNullOrWhiteSpace(localProject))
             {

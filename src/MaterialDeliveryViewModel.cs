@@ -42,11 +42,11 @@ namespace CMSMobile
             Companies = new List<PickerItemBase>();
             // Companies are listed by name, and the delivery's current company is matched by ==,
             // which is reference equality unless Company overloads it.
-            foreach (var entity in data.Companies.OrderBy(x => x.Name))
+            foreach (var company in data.Companies.OrderBy(x => x.Name))
             {
-                var item = new PickerItem<Company>(entity);
+                var item = new PickerItem<Company>(company);
                 Companies.Add(item);
-                if (MaterialDelivery.Company == entity)
+                if (MaterialDelivery.Company == company)
                     _selectedCompany = item;
             }
 

@@ -278,10 +278,10 @@ namespace CMSMobile
 
             if (SelectedEmployee != null && !(SelectedEmployee is EmptyPickerItem))
             {
-                var item2 = SelectedEmployee as PickerItem<Employee>;
+                var employeeEntry = SelectedEmployee as PickerItem<Employee>;
                 // Compared by reference, so the photo must point to the same Employee object that
                 // was put in the picker.
-                if (item.PhotoTakenBy != item2.Item)
+                if (item.PhotoTakenBy != employeeEntry.Item)
                 {
                     return false;
                 }
@@ -289,8 +289,8 @@ namespace CMSMobile
 
             if (SelectedWBSItem != null && !(SelectedWBSItem is EmptyPickerItem))
             {
-                var item2 = SelectedWBSItem as PickerItem<WBSItem>;
-                if (item.WBSItem != item2.Item)
+                var wbsItemEntry = SelectedWBSItem as PickerItem<WBSItem>;
+                if (item.WBSItem != wbsItemEntry.Item)
                 {
                     return false;
                 }

@@ -123,7 +123,7 @@ namespace CMSMobile
 		{
 			WBSItem item;
 
-			string title;
+			string description;
 
 			// With a selection the new item becomes a child of it; without one it is a top-level
 			// item.
@@ -131,15 +131,15 @@ namespace CMSMobile
 			{
 				item = data.AddWBSItem(SelectedWBSItem);
 
-				title = string.Format(Localize.GetString("AddWBSSubItem"), Project.WBSName, SelectedWBSItem.FullName);
+				description = string.Format(Localize.GetString("AddWBSSubItem"), Project.WBSName, SelectedWBSItem.FullName);
 			}
 			else
 			{
-				title = string.Format(Localize.GetString("AddWBSMainItem"), Project.WBSName);
+				description = string.Format(Localize.GetString("AddWBSMainItem"), Project.WBSName);
 				item = data.AddWBSItem();
 			}
 
-			var page = ViewFactory.CreatePage(new ProjectOptionViewModel(item, string.Format(Localize.GetString("AddWBSItem"), Project.WBSName), title));
+			var page = ViewFactory.CreatePage(new ProjectOptionViewModel(item, string.Format(Localize.GetString("AddWBSItem"), Project.WBSName), description));
 
 			Navigation.Push(page);
 

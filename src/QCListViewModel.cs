@@ -34,9 +34,9 @@ namespace CMSMobile
 				// Any property change on the list marks an existing row Modified; New and Deleted
 				// are left as they are so an unsaved insert or a pending delete is not turned into
 				// an update.
-				if (sender is IEditableDatabaseItem edi && edi.ObjectState != ObjectState.New && edi.ObjectState != ObjectState.Deleted)
+				if (sender is IEditableDatabaseItem item && item.ObjectState != ObjectState.New && item.ObjectState != ObjectState.Deleted)
 				{
-					edi.ObjectState = ObjectState.Modified;
+					item.ObjectState = ObjectState.Modified;
 				}
 			};
 

@@ -308,7 +308,7 @@ namespace CMSMobile
 			if (SelectedQCPhase != null && !(SelectedQCPhase is EmptyPickerItem))
 			{
 				// Compared by reference, so only the same phase instance from data matches.
-				if ((object)item.QCPhase != (SelectedQCPhase as PickerItem<QCPhase>).Item)
+				if (item.QCPhase != (SelectedQCPhase as PickerItem<QCPhase>).Item)
 				{
 					return false;
 				}
@@ -316,7 +316,7 @@ namespace CMSMobile
 
 			if (SelectedQCTrade != null && !(SelectedQCTrade is EmptyPickerItem))
 			{
-				if ((object)item.QCTrade != (SelectedQCTrade as PickerItem<QCTrade>).Item)
+				if (item.QCTrade != (SelectedQCTrade as PickerItem<QCTrade>).Item)
 				{
 					return false;
 				}

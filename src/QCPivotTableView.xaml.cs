@@ -217,7 +217,7 @@ namespace CMSMobile
             // A single tap passes the cell itself, so the handler can read its QCItem.
             contentView.GestureRecognizers.Add(new TapGestureRecognizer()
             {
-                Command = new Command(x => Item_Tab(x)),
+                Command = new Command(x => Item_Tap(x)),
                 CommandParameter = contentView,
                 NumberOfTapsRequired = 1
             });
@@ -227,37 +227,37 @@ namespace CMSMobile
                 Command = (BindingContext as QCPivotTableViewModel).EditItemCommand,
                 NumberOfTapsRequired = 2
             });
-            var label1 = new Label()
+            var okLabel = new Label()
             {
                 Text = Localize.GetString("OK")
             };
-            var _switch = new Switch();
-            var stackLayout1 = new StackLayout()
+            var checkOKSwitch = new Switch();
+            var checkOKRow = new StackLayout()
             {
                 Orientation = StackOrientation.Horizontal
             };
-            stackLayout1.Children.Add(label1);
-            stackLayout1.Children.Add(_switch);
+            checkOKRow.Children.Add(okLabel);
+            checkOKRow.Children.Add(checkOKSwitch);
             var editor = new Editor()
             {
                 Margin = new Thickness(2, 0, 2, 2)
             };
-            var stackLayout = new StackLayout()
+            var cellLayout = new StackLayout()
             {
                 HorizontalOptions = LayoutOptions.Fill,
                 VerticalOptions = LayoutOptions.Fill,
                 Children =
                 {
-                    stackLayout1,
+                    checkOKRow,
                     editor
                 }
             };
 
-            contentView.Content = stackLayout;
+            contentView.Content = cellLayout;
             contentView.BindingContext = item;
 
             // The binding source is the QCItem, so the switch reads and writes its CheckOK.
-            _switch.SetBinding(Switch.IsToggledProperty, new Binding(nameof(item.CheckOK))
+            checkOKSwitch.SetBinding(Switch.IsToggledProperty, new Binding(nameof(item.CheckOK))
             {
                 Source = contentView.BindingContext
             });
@@ -271,7 +271,7 @@ namespace CMSMobile
             return contentView;
         }
 
-        private void Item_Tab(object item)
+        private void Item_Tap(object item)
         {
             // The other two selections are cleared first, so the final assignment determines the
             // highlighting.
@@ -309,7 +309,7 @@ namespace CMSMobile
             var contentView = new MyContentView();
             contentView.GestureRecognizers.Add(new TapGestureRecognizer()
             {
-                Command = new Command(x => ColumnHeader_Tab(x)),
+                Command = new Command(x => ColumnHeader_Tap(x)),
                 CommandParameter = contentView,
                 NumberOfTapsRequired = 1
             });
@@ -340,10 +340,10 @@ namespace CMSMobile
             return contentView;
         }
 
-        private void ColumnHeader_Tab(object item)
+        private void ColumnHeader_Tap(object item)
         {
             // The location and item selections are cleared before the check is set, mirroring
-            // Item_Tab.
+            // Item_Tap.
             if (item is MyContentView control)
             {
                 (BindingContext as QCPivotTableViewModel).SelectedLocation = null;
@@ -381,7 +381,7 @@ namespace CMSMobile
             var contentView = new MyContentView();
             contentView.GestureRecognizers.Add(new TapGestureRecognizer()
             {
-                Command = new Command(x => RowHeader_Tab(x)),
+                Command = new Command(x => RowHeader_Tap(x)),
                 CommandParameter = contentView,
                 NumberOfTapsRequired = 1
             });
@@ -391,7 +391,7 @@ namespace CMSMobile
                 NumberOfTapsRequired = 2
             });
 
-            var label1 = new Label()
+            var wbsItemLabel = new Label()
             {
                 LineBreakMode = LineBreakMode.WordWrap,
                 Margin = new Thickness(2),
@@ -399,7 +399,7 @@ namespace CMSMobile
                 FontSize = (double)Application.Current.Resources["SmallFontSize"]
             };
 
-            var label2 = new Label()
+            var locationLabel = new Label()
             {
                 LineBreakMode = LineBreakMode.WordWrap,
                 Margin = new Thickness(2),
@@ -413,8 +413,8 @@ namespace CMSMobile
                 VerticalOptions = LayoutOptions.Center,
                 Children =
                 {
-                    label1,
-                    label2
+                    wbsItemLabel,
+                    locationLabel
                 }
             };
 
@@ -422,12 +422,12 @@ namespace CMSMobile
             contentView.BindingContext = location;
 
             // The path resolves to Item1.FullName on the tuple.
-            label1.SetBinding(Label.TextProperty, new Binding(nameof(location.Item1) + ".FullName")
+            wbsItemLabel.SetBinding(Label.TextProperty, new Binding(nameof(location.Item1) + ".FullName")
             {
                 Source = contentView.BindingContext
             });
 
-            label2.SetBinding(Label.TextProperty, new Binding(nameof(location.Item2))
+            locationLabel.SetBinding(Label.TextProperty, new Binding(nameof(location.Item2))
             {
                 Source = contentView.BindingContext
             });
@@ -435,10 +435,10 @@ namespace CMSMobile
             return contentView;
         }
 
-        private void RowHeader_Tab(object item)
+        private void RowHeader_Tap(object item)
         {
             // The check and item selections are cleared before the location is set, mirroring
-            // Item_Tab.
+            // Item_Tap.
             if (item is MyContentView control)
             {
                 (BindingContext as QCPivotTableViewModel).SelectedCheck = null;

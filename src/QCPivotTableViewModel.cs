@@ -55,9 +55,9 @@ namespace CMSMobile
                     ClearDateCommand.ChangeCanExecute();
                 }
 
-                if (sender is IEditableDatabaseItem edi && edi.ObjectState != ObjectState.New && edi.ObjectState != ObjectState.Deleted)
+                if (sender is IEditableDatabaseItem item && item.ObjectState != ObjectState.New && item.ObjectState != ObjectState.Deleted)
                 {
-                    edi.ObjectState = ObjectState.Modified;
+                    item.ObjectState = ObjectState.Modified;
                 }
             };
 
@@ -69,9 +69,9 @@ namespace CMSMobile
             {
                 item.PropertyChanged += (sender, e) =>
                 {
-                    if (sender is IEditableDatabaseItem edi && edi.ObjectState != ObjectState.New && edi.ObjectState != ObjectState.Deleted)
+                    if (sender is IEditableDatabaseItem editableItem && editableItem.ObjectState != ObjectState.New && editableItem.ObjectState != ObjectState.Deleted)
                     {
-                        edi.ObjectState = ObjectState.Modified;
+                        editableItem.ObjectState = ObjectState.Modified;
                     }
                 };
             }
@@ -284,7 +284,7 @@ namespace CMSMobile
                     return;
                 }
 
-                var qcitems = new List<QCItem>();
+                var newItems = new List<QCItem>();
                 // One item is created for each existing check so the new row is full. With no
                 // columns yet, the row is added with no items.
                 for (var c = 0; c < Checks.Count; c++)
@@ -296,7 +296,7 @@ namespace CMSMobile
                     qcItem.WBSItem = data.FindWBSItem(vm.SelectedWBSItem.ID);
                     qcItem.Location = vm.Location;
                     items.Add(qcItem);
-                    qcitems.Add(qcItem);
+                    newItems.Add(qcItem);
                 }
 
                 Locations.Add(new Tuple<WBSItem, string>(vm.SelectedWBSItem, vm.Location));
@@ -305,9 +305,9 @@ namespace CMSMobile
                 // arrive.
                 RowAdded?.Invoke(this, new ItemEventArgs<Tuple<WBSItem, string>>(new Tuple<WBSItem, string>(vm.SelectedWBSItem, vm.Location)));
 
-                foreach (var qcitem in qcitems)
+                foreach (var newItem in newItems)
                 {
-                    ItemAdded?.Invoke(this, new ItemEventArgs<QCItem>(qcitem));
+                    ItemAdded?.Invoke(this, new ItemEventArgs<QCItem>(newItem));
                 }
             };
 
@@ -364,8 +364,8 @@ namespace CMSMobile
 
                 // Items are matched by WBS ID and location; the Locations entry and the selection
                 // take the new pair, and the view lays the grid out again.
-                var items1 = items.Where(x => x.WBSItem != null && x.WBSItem.ID == SelectedLocation.Item1.ID && x.Location == SelectedLocation.Item2);
-                foreach (var item in items1)
+                var rowItems = items.Where(x => x.WBSItem != null && x.WBSItem.ID == SelectedLocation.Item1.ID && x.Location == SelectedLocation.Item2);
+                foreach (var item in rowItems)
                 {
                     item.WBSItem = data.FindWBSItem(vm.SelectedWBSItem.ID);
                     item.Location = vm.Location;
@@ -400,7 +400,7 @@ namespace CMSMobile
                     return;
                 }
 
-                var qcitems = new List<QCItem>();
+                var newItems = new List<QCItem>();
                 // One item is created for each existing row so the new column is full.
                 for (var i = 0; i < Locations.Count; i++)
                 {
@@ -409,7 +409,7 @@ namespace CMSMobile
                     qcItem.Location = Locations[i].Item2;
                     qcItem.Check = vm.Text;
                     items.Add(qcItem);
-                    qcitems.Add(qcItem);
+                    newItems.Add(qcItem);
                 }
 
                 Checks.Add(vm.Text);
@@ -418,9 +418,9 @@ namespace CMSMobile
                 // cells.
                 ColumnAdded?.Invoke(this, new ItemEventArgs<string>(vm.Text));
 
-                foreach (var qcitem in qcitems)
+                foreach (var newItem in newItems)
                 {
-                    ItemAdded?.Invoke(this, new ItemEventArgs<QCItem>(qcitem));
+                    ItemAdded?.Invoke(this, new ItemEventArgs<QCItem>(newItem));
                 }
             };
 
@@ -474,8 +474,8 @@ namespace CMSMobile
 
                 // The items, Checks and SelectedCheck take the new name, and the view lays the
                 // grid out again.
-                var items1 = items.Where(x => x.Check == SelectedCheck);
-                foreach (var item in items1)
+                var columnItems = items.Where(x => x.Check == SelectedCheck);
+                foreach (var item in columnItems)
                 {
 					item.Check = vm.Text;
                 }

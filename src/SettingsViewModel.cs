@@ -10,7 +10,7 @@ namespace CMSMobile
 		{
 			Settings = Globals.Instance.Settings;
 
-			OKCommand = new Command(param => OkCommandExecute());
+			OKCommand = new Command(param => OKCommandExecute());
 			ClearCacheCommand = new Command(param => ClearCacheCommandExecute());
 		}
 
@@ -20,7 +20,7 @@ namespace CMSMobile
 
 		public ICommand OKCommand { get; }
 
-		private void OkCommandExecute()
+		private void OKCommandExecute()
 		{
 			// The page is popped before saving, so the save runs while navigation back is already
 			// under way.

@@ -36,7 +36,7 @@ namespace CMSMobile
 			{
 				// The manager reports progress as a percentage while the bar expects 0 to 1, so 45
 				// becomes 0.45.
-				Progress = (double)args.Progress / 100;
+				Progress = args.Progress / 100;
 				ProgressText = args.Message;
 			};
 			// Errors raised by the manager are shown to the user instead of being thrown.
@@ -228,11 +228,11 @@ namespace CMSMobile
 				// A deficiency counts once and each of its causers in the same state counts again,
 				// so one added deficiency with two added causers gives 3.
 				count += data.Deficiencies.Count((x) => x.ObjectState == state);
-				foreach (var d in data.Deficiencies)
+				foreach (var deficiency in data.Deficiencies)
 				{
-					if (d.DeficiencyCausers.Any())
+					if (deficiency.DeficiencyCausers.Any())
 					{
-						count += d.DeficiencyCausers.Count((x) => x.ObjectState == state);
+						count += deficiency.DeficiencyCausers.Count((x) => x.ObjectState == state);
 					}
 				}
 			}
@@ -247,23 +247,23 @@ namespace CMSMobile
 				// Workers, work items, machine operations and material deliveries of every report
 				// are added to the report's own count.
 				count += data.DailyReports.Count((x) => x.ObjectState == state);
-				foreach (var d in data.DailyReports)
+				foreach (var dailyReport in data.DailyReports)
 				{
-					if (d.Workers.Any())
+					if (dailyReport.Workers.Any())
 					{
-						count += d.Workers.Count((x) => x.ObjectState == state);
+						count += dailyReport.Workers.Count((x) => x.ObjectState == state);
 					}
-					if (d.WorkItems.Any())
+					if (dailyReport.WorkItems.Any())
 					{
-						count += d.WorkItems.Count((x) => x.ObjectState == state);
+						count += dailyReport.WorkItems.Count((x) => x.ObjectState == state);
 					}
-					if (d.MachineOperations.Any())
+					if (dailyReport.MachineOperations.Any())
 					{
-						count += d.MachineOperations.Count((x) => x.ObjectState == state);
+						count += dailyReport.MachineOperations.Count((x) => x.ObjectState == state);
 					}
-					if (d.MaterialDeliveries.Any())
+					if (dailyReport.MaterialDeliveries.Any())
 					{
-						count += d.MaterialDeliveries.Count((x) => x.ObjectState == state);
+						count += dailyReport.MaterialDeliveries.Count((x) => x.ObjectState == state);
 					}
 				}
 			}
@@ -287,11 +287,11 @@ namespace CMSMobile
 			{
 				// Quality items in the given state are added to the count of lists in that state.
 				count += data.QCLists.Count((x) => x.ObjectState == state);
-				foreach (var d in data.QCLists)
+				foreach (var qcList in data.QCLists)
 				{
-					if (d.QCItems.Any())
+					if (qcList.QCItems.Any())
 					{
-						count += d.QCItems.Count((x) => x.ObjectState == state);
+						count += qcList.QCItems.Count((x) => x.ObjectState == state);
 					}
 				}
 			}

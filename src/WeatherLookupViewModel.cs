@@ -101,7 +101,7 @@ namespace CMSMobile
             OpenWebsiteCommand = new Command(() => OpenWebsiteCommandExecute());
         }
 
-        #region OK settings command
+        #region OK command
         /// <summary>Gets a reference to the OK command</summary>
         public Command OKCommand { get; }
         private void OKExecute()
@@ -118,7 +118,7 @@ namespace CMSMobile
 
         #endregion
 
-        #region Cancel settings command
+        #region Cancel command
         /// <summary>Gets a reference to the cancel command</summary>
         public Command CancelCommand { get; }
         private void CancelExecute()

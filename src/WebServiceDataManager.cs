@@ -169,27 +169,27 @@ namespace CMSMobile
                 // whose download failed holds no IDs.
                 if (requiredOnly && data.Photos != null)
                 {
-                    IEnumerable<int> photosIDs = new List<int>();
+                    IEnumerable<int> photoIDs = new List<int>();
                     foreach (DailyReport dr in data.DailyReports ?? new List<DailyReport>())
                     {
-                        photosIDs = photosIDs.Concat(dr.Photos).ToList();
+                        photoIDs = photoIDs.Concat(dr.Photos).ToList();
                     }
                     foreach (Deficiency deficiency in data.Deficiencies ?? new List<Deficiency>())
                     {
-                        photosIDs = photosIDs.Concat(deficiency.Photos).ToList();
+                        photoIDs = photoIDs.Concat(deficiency.Photos).ToList();
                     }
                     foreach (QCList qcList in data.QCLists ?? new List<QCList>())
                     {
                         foreach (QCItem qcItem in qcList.QCItems)
                         {
-                            photosIDs = photosIDs.Concat(qcItem.Photos).ToList();
+                            photoIDs = photoIDs.Concat(qcItem.Photos).ToList();
                         }
                     }
                     // The loop iterates over a copy so that photos can be removed from the
                     // original list.
                     foreach (Photo photo in data.Photos.ToList())
                     {
-                        if (!photosIDs.Contains(photo.ID))
+                        if (!photoIDs.Contains(photo.ID))
                         {
                             data.Photos.Remove(photo);
                         }
@@ -309,7 +309,7 @@ namespace CMSMobile
             {
                 if (item.ParentID != null)
                 {
-                    WBSItem parentItem = items.FirstOrDefault((x) => x.ID == (int)item.ParentID);
+                    WBSItem parentItem = items.FirstOrDefault((x) => x.ID == item.ParentID);
                     if (parentItem != null)
                     {
                         item.Parent = parentItem;
@@ -341,7 +341,7 @@ namespace CMSMobile
         /// Aggregates download failures for the photo phase into one message. Each photo is
         /// downloaded only when no local file exists or its CRC32 differs from photo.CRC.
         /// </summary>
-        private void GetPhotosData(Data data, double progress)
+        private void GetPhotosData(Data data, double startProgress)
         {
             this.StartAggregateMessages();
             foreach (Photo photo in data.Photos)
@@ -357,7 +357,7 @@ namespace CMSMobile
                 {
                     // Covers the 10 points above the given base. For example, with base 80 and 4
                     // photos the reports are 82.5, 85, 87.5 and 90.
-                    this.OnProgress((progress + (((i + 1) / (double)data.Photos.Count) * 10)), string.Format(Localize.GetString("LoadingPhoto"), (i + 1), data.Photos.Count));
+                    this.OnProgress((startProgress + (((i + 1) / (double)data.Photos.Count) * 10)), string.Format(Localize.GetString("LoadingPhoto"), (i + 1), data.Photos.Count));
                     Photo photo = data.Photos[i];
                     // Photos without a GUID have no file to fetch and are skipped.
                     if (photo.GUID != null)
@@ -387,14 +387,14 @@ namespace CMSMobile
             this.StopAggregateMessages();
         }
 
-        private void GetDrawingData(Data data, double progress)
+        private void GetDrawingData(Data data, double startProgress)
         {
             this.StartAggregateMessages();
             for (int i = 0; i < data.Drawings.Count; i++)
             {
                 try
                 {
-                    this.OnProgress((progress + (((i + 1) / (double)data.Drawings.Count) * 10)), string.Format(Localize.GetString("LoadingDrawing"), (i + 1), data.Drawings.Count));
+                    this.OnProgress((startProgress + (((i + 1) / (double)data.Drawings.Count) * 10)), string.Format(Localize.GetString("LoadingDrawing"), (i + 1), data.Drawings.Count));
                     Drawing drawing = data.Drawings[i];
                     if (drawing.GUID != null)
                     {
@@ -809,7 +809,7 @@ namespace CMSMobile
             // Progress is reported after each item as start + i/count of the range, so the last
             // report falls short of progressEnd. For example, with 3 photos over 10..40 the
             // reports are 10, 20, 30.
-            var progress = progressEnd - progressStart;
+            var progressRange = progressEnd - progressStart;
 
             for (int i = 0; i < items.Count; i++)
             {
@@ -836,7 +836,7 @@ namespace CMSMobile
                         break;
                 }
 
-                this.OnProgress(((i * progress / items.Count) + progressStart), progressText);
+                this.OnProgress(((i * progressRange / items.Count) + progressStart), progressText);
             }
         }
 
@@ -1079,11 +1079,9 @@ namespace CMSMobile
                     {
                         byte[] buffer = new byte[(int)Math.Min(4096, fileStream.Length)];
                         int bytesRead = 0;
-                        long totalBytesRead = 0;
                         while ((bytesRead = fileStream.Read(buffer, 0, buffer.Length)) != 0)
                         {
                             requestStream.Write(buffer, 0, bytesRead);
-                            totalBytesRead += bytesRead;
                         }
                     }
                 }

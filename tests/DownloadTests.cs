@@ -65,7 +65,7 @@ namespace CMSMobile.Tests
             Assert.Equal(data.Photos[0].CRC, Crc(photos[1]));
             Assert.Equal(new DateTime(2000, 1, 1), File.GetLastWriteTimeUtc(photos[2]));
             Assert.Equal(1, progress.Max());
-            Assert.Empty(new ProjectDataManager().LocalProject ?? "");
+            Assert.Empty(new ProjectDataManager().LocalProjectName ?? "");
 
             session.Tap("Download");
             session.Answer("already loaded", true);

@@ -97,7 +97,7 @@ namespace CMSMobile.Tests
             session.Restart();
             session.WaitForPage<MainView>();
             Assert.Null(session.Phone.WaitForAlert(System.TimeSpan.FromSeconds(1)));
-            Assert.Null(new ProjectDataManager().LocalProject);
+            Assert.Null(new ProjectDataManager().LocalProjectName);
         }
 
         [Fact]
@@ -110,7 +110,7 @@ namespace CMSMobile.Tests
             Assert.NotEmpty(Directory.GetFiles(session.Phone.Tools.FilePath));
             manager.ClearFiles();
             Assert.Empty(Directory.GetFiles(session.Phone.Tools.FilePath));
-            Assert.Null(manager.LocalProject);
+            Assert.Null(manager.LocalProjectName);
         }
 
         /// <summary>

@@ -1,4 +1,3 @@
-using CMSMobile.Helpers.Database;
 using SQLite;
 using System.Linq;
 using Xamarin.Forms;
@@ -11,33 +10,31 @@ namespace CMSMobile.Helpers.Database
     /// </summary>
     public class CMSDatabase : Database
     {
-        private const SQLite.CreateFlags CreateFlagsNoParameter = SQLite.CreateFlags.None;
-
         public CMSDatabase() : base(Globals.Instance.Tools.DBPath)
         {
             // CreateTable leaves an existing table and its rows in place, so building this class
             // on every launch does not lose stored data.
-            CreateTable<Modules>(CreateFlagsNoParameter);
-            CreateTable<Project>(CreateFlagsNoParameter);
-            CreateTable<WBSItem>(CreateFlagsNoParameter);
-            CreateTable<Machine>(CreateFlagsNoParameter);
-            CreateTable<DeficiencyStatus>(CreateFlagsNoParameter);
-            CreateTable<DeficiencyType>(CreateFlagsNoParameter);
-            CreateTable<DeficiencyCauser>(CreateFlagsNoParameter);
-            CreateTable<QCTrade>(CreateFlagsNoParameter);
-            CreateTable<QCPhase>(CreateFlagsNoParameter);
-            CreateTable<Company>(CreateFlagsNoParameter);
-            CreateTable<Employee>(CreateFlagsNoParameter);
-            CreateTable<Deficiency>(CreateFlagsNoParameter);
-            CreateTable<DailyReport>(CreateFlagsNoParameter);
-            CreateTable<Worker>(CreateFlagsNoParameter);
-            CreateTable<WorkItem>(CreateFlagsNoParameter);
-            CreateTable<MaterialDelivery>(CreateFlagsNoParameter);
-            CreateTable<MachineOperation>(CreateFlagsNoParameter);
-            CreateTable<Photo>(CreateFlagsNoParameter);
-            CreateTable<Drawing>(CreateFlagsNoParameter);
-            CreateTable<QCList>(CreateFlagsNoParameter);
-            CreateTable<QCItem>(CreateFlagsNoParameter);
+            CreateTable<Modules>();
+            CreateTable<Project>();
+            CreateTable<WBSItem>();
+            CreateTable<Machine>();
+            CreateTable<DeficiencyStatus>();
+            CreateTable<DeficiencyType>();
+            CreateTable<DeficiencyCauser>();
+            CreateTable<QCTrade>();
+            CreateTable<QCPhase>();
+            CreateTable<Company>();
+            CreateTable<Employee>();
+            CreateTable<Deficiency>();
+            CreateTable<DailyReport>();
+            CreateTable<Worker>();
+            CreateTable<WorkItem>();
+            CreateTable<MaterialDelivery>();
+            CreateTable<MachineOperation>();
+            CreateTable<Photo>();
+            CreateTable<Drawing>();
+            CreateTable<QCList>();
+            CreateTable<QCItem>();
         }
 
         public string GetLocalProjectName()

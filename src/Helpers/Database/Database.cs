@@ -29,20 +29,20 @@ namespace CMSMobile.Helpers.Database
         {
             lock (locker)
             {
-                return Table<T>().Select(i => i).ToList();
+                return Table<T>().ToList();
             }
         }
 
         /// <summary>
         /// Select all items of type T matching from criteria
         /// </summary>
-        public List<T> GetItems<T>(System.Linq.Expressions.Expression<System.Func<T, bool>> ex) where T : new()
+        public List<T> GetItems<T>(System.Linq.Expressions.Expression<System.Func<T, bool>> predicate) where T : new()
         {
             lock (locker)
             {
                 // Compiling the expression makes the filter run in memory after the whole table
                 // has been read, not as a SQL WHERE clause.
-                return Table<T>().Select(i => i).Where(ex.Compile()).ToList();
+                return Table<T>().Where(predicate.Compile()).ToList();
             }
         }
 
@@ -62,11 +62,11 @@ namespace CMSMobile.Helpers.Database
         /// <summary>
         /// Select a single instance of type T given from criteria
         /// </summary>
-        public T GetItem<T>(System.Linq.Expressions.Expression<System.Func<T, bool>> ex) where T : new()
+        public T GetItem<T>(System.Linq.Expressions.Expression<System.Func<T, bool>> predicate) where T : new()
         {
             lock (locker)
             {
-                return Table<T>().Select(i => i).Where(ex.Compile()).FirstOrDefault();
+                return Table<T>().Where(predicate.Compile()).FirstOrDefault();
             }
         }
 

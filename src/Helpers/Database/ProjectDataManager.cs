@@ -92,9 +92,9 @@ namespace CMSMobile.Helpers.Database
 				// than enumerated.
 				if (company.Employees != null)
 				{
-					foreach (var emp in company.Employees)
+					foreach (var employee in company.Employees)
 					{
-						this.db.InsertItem(emp);
+						this.db.InsertItem(employee);
 					}
 				}
 			}
@@ -115,9 +115,9 @@ namespace CMSMobile.Helpers.Database
 					this.db.InsertItem(workItem);
 				}
 
-				foreach(var machine in item.MachineOperations)
+				foreach(var machineOperation in item.MachineOperations)
 				{
-					this.db.InsertItem(machine);
+					this.db.InsertItem(machineOperation);
 				}
 
 				foreach(var delivery in item.MaterialDeliveries)
@@ -131,9 +131,9 @@ namespace CMSMobile.Helpers.Database
 			{
 				this.db.InsertItem(item);
 
-				foreach(var qci in item.QCItems)
+				foreach(var qcItem in item.QCItems)
 				{
-					this.db.InsertItem(qci);
+					this.db.InsertItem(qcItem);
 				}
 			}
 
@@ -182,7 +182,7 @@ namespace CMSMobile.Helpers.Database
 		/// <summary>
 		/// Gets the local project name
 		/// </summary>
-		public string LocalProject => this.db.GetLocalProjectName();
+		public string LocalProjectName => this.db.GetLocalProjectName();
 
 		/// <summary>
 		/// Loads the Data
@@ -260,12 +260,12 @@ namespace CMSMobile.Helpers.Database
 			data.DailyReports = this.db.GetItems<DailyReport>();
 			// All child rows are read first. The company, WBS and machine links are resolved in
 			// the next loop.
-			foreach (var item in data.DailyReports)
+			foreach (var dailyReport in data.DailyReports)
 			{
-				item.Workers = this.db.GetItems<Worker>(x => x.DailyReportID == item.ID);
-				item.WorkItems = this.db.GetItems<WorkItem>(x => x.DailyReportID == item.ID);
-				item.MachineOperations = this.db.GetItems<MachineOperation>(x => x.DailyReportID == item.ID);
-				item.MaterialDeliveries = this.db.GetItems<MaterialDelivery>(x => x.DailyReportID == item.ID);
+				dailyReport.Workers = this.db.GetItems<Worker>(x => x.DailyReportID == dailyReport.ID);
+				dailyReport.WorkItems = this.db.GetItems<WorkItem>(x => x.DailyReportID == dailyReport.ID);
+				dailyReport.MachineOperations = this.db.GetItems<MachineOperation>(x => x.DailyReportID == dailyReport.ID);
+				dailyReport.MaterialDeliveries = this.db.GetItems<MaterialDelivery>(x => x.DailyReportID == dailyReport.ID);
 			}
 
 			foreach (DailyReport dailyReport in data.DailyReports)
@@ -285,11 +285,11 @@ namespace CMSMobile.Helpers.Database
 					workItem.DailyReportID = dailyReport.ID;
 				}
 
-				foreach(var machineOp in dailyReport.MachineOperations)
+				foreach(var machineOperation in dailyReport.MachineOperations)
 				{
-					machineOp.Company = data.FindCompany(machineOp.CompanyID);
-					machineOp.Machine = data.FindMachine(machineOp.MachineID);
-					machineOp.DailyReportID = dailyReport.ID;
+					machineOperation.Company = data.FindCompany(machineOperation.CompanyID);
+					machineOperation.Machine = data.FindMachine(machineOperation.MachineID);
+					machineOperation.DailyReportID = dailyReport.ID;
 				}
 				
 				foreach(var delivery in dailyReport.MaterialDeliveries)
@@ -321,7 +321,7 @@ namespace CMSMobile.Helpers.Database
 			}
 			
 			OnProgress(80, Localize.GetString("LoadingDeficiencies"));
-			data.Deficiencies = new List<Deficiency>(this.db.GetItems<Deficiency>());
+			data.Deficiencies = this.db.GetItems<Deficiency>();
 			// Statuses and types were loaded above, so the status and type lookups here can find
 			// their entries.
 			foreach (var deficiency in data.Deficiencies)
@@ -343,7 +343,7 @@ namespace CMSMobile.Helpers.Database
 			}
 
 			OnProgress(90, Localize.GetString("LoadingPhotos"));
-			data.Photos = new List<Photo>(this.db.GetItems<Photo>());
+			data.Photos = this.db.GetItems<Photo>();
 			foreach (var photo in data.Photos)
 			{
 				photo.WBSItem = data.FindWBSItem(photo.WBSItemID);
@@ -351,7 +351,7 @@ namespace CMSMobile.Helpers.Database
 			}
 			
 			OnProgress(100, Localize.GetString("LoadingDrawings"));
-			data.Drawings = new List<Drawing>(this.db.GetItems<Drawing>());
+			data.Drawings = this.db.GetItems<Drawing>();
 
 			OnProgressEnd();
 			return data;
