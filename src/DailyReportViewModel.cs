@@ -233,7 +233,7 @@ namespace CMSMobile
         #region -	Commands available for XAML binding -
 
         /// <summary>
-        /// The OK command closes the data and stores all latest changes.
+        /// The OK command closes the view.
         /// </summary>
         public Command OKCommand { get; }
         /// <summary>

@@ -19,7 +19,7 @@ namespace CMSMobile
         readonly Data _data;
         readonly List<DailyReport> _allDailyReports;
         /// <summary>
-        /// Filter data per report, keyed by Day. This relies on there being at least one report per
+        /// Filter data per report, keyed by Day. This relies on there being at most one report per
         /// day, which the add and copy handlers enforce.
         /// </summary>
         readonly Dictionary<DateTime, CacheItem> _cache = new Dictionary<DateTime, CacheItem>();

@@ -1042,8 +1042,8 @@ namespace CMSMobile
         public bool QCListsLoaded;
 
         /// <summary>
-        /// Every list starts empty rather than null, so the add, find and delete methods can use
-        /// them before any data is loaded.
+        /// Every list but DrawingKinds starts empty rather than null, so the add, find and delete
+        /// methods can use them before any data is loaded.
         /// </summary>
         public Data()
         {

@@ -22,7 +22,7 @@ namespace CMSMobile
 
        Causer = causer;
 
-       #region DeficiencyStatousList
+       #region DeficiencyStatusList
 
        // No empty entry here, so a causer cannot be set back to no status from this picker.
        DeficiencyStatuses = new List<PickerItemBase>();
@@ -39,8 +39,6 @@ namespace CMSMobile
 
        #region Causer.Events attaching
 
-       // Detaching first keeps the handler from being attached twice when a second editor opens
-       // for the same causer.
        causer.PropertyChanged -= Causer_PropertyChanged;
        causer.PropertyChanged += Causer_PropertyChanged;
 

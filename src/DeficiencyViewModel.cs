@@ -218,7 +218,7 @@ namespace CMSMobile
 
         #endregion
 
-        #region Clear Deadline Commmand Methods
+        #region Clear Deadline Command Methods
 
         public Command ClearDeadlineCommand { get; }
 
@@ -231,7 +231,7 @@ namespace CMSMobile
 
         #endregion
 
-        #region Add Causer Commmand Methods
+        #region Add Causer Command Methods
 
         public Command AddCauserCommand { get; }
 
@@ -250,7 +250,7 @@ namespace CMSMobile
                 DeficiencyCauser causer = Deficiency.DeficiencyCausers.FirstOrDefault(x => x.CompanyID == viewModel.SelectedCompany.ID);
                 if (causer != null)
                 {
-                    // Ressurrect causer
+                    // Resurrect causer
                     if (causer.ObjectState == ObjectState.Deleted)
                         causer.ObjectState = ObjectState.Modified;
                 }
@@ -276,7 +276,7 @@ namespace CMSMobile
 
         #endregion
 
-        #region Remove Causer Commmand Methods
+        #region Remove Causer Command Methods
 
         public Command RemoveCauserCommand { get; }
 

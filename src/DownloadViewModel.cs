@@ -73,8 +73,6 @@ namespace CMSMobile
             RefreshProjects();
         }
 
-        // Properties
-
         public async void RefreshProjects()
         {
             IsBusy = true;
@@ -136,6 +134,8 @@ namespace CMSMobile
                 IsBusy = false;
             }
         }
+
+        // Properties
 
         public List<Project> Projects { get; private set; }
 

@@ -13,7 +13,6 @@ namespace CMSMobile
             // the page is still created; the alert is not awaited.
             try
             {
-                // XAML화면을 생성하는 컴포넌트를 초기 작업합니다.
                 InitializeComponent();
             }
             catch (Exception ex) { DisplayAlert(Localize.GetString("Error"), ex.Message, Localize.GetString("OK")); }
@@ -21,7 +20,6 @@ namespace CMSMobile
 
         protected override void OnAppearing()
         {
-            // MessagingCenter.Subscribe 함수를 호출해서, 차후에 Post 된 메시지를 처리하도록 합니다.
             this.Subscribe<MachineOperationViewModel>();
 
             base.OnAppearing();
@@ -33,7 +31,6 @@ namespace CMSMobile
         /// </summary>
         protected override void OnDisappearing()
         {
-            // MessagingCenter.Unsubscribe 함수를 호출해서, 차후에 Post 된 메시지를 처리하지 않도록 합니다.
             this.Unsubscribe<MachineOperationViewModel>();
 
             base.OnDisappearing();

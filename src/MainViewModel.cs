@@ -168,7 +168,7 @@ namespace CMSMobile
 
         #endregion
 
-        #region Protected
+        #region Private
 
         /// <summary>
         /// Always read through Globals, so a project replaced by loading or downloading is seen at

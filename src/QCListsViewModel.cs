@@ -238,8 +238,8 @@ namespace CMSMobile
 
 			Navigation.Push(page);
 
-			// Checked after the push, because the edit may rename or reclassify the list so it no
-			// longer matches.
+			// Checked right after the push, which does not wait for the page to close; edits made
+			// there reach the filter at the next search.
 			if (!this.FilterDelegate(_selectedQCList))
 			{
 				QCLists.Remove(_selectedQCList);

@@ -88,8 +88,8 @@ namespace CMSMobile
                 }
             }
 
-            // Blank or whitespace checks make no column. As with Locations, the Checks getter has
-            // already filled the list, so this loop adds nothing.
+            // Blank or whitespace checks make no column. Unlike locations, checks is still null
+            // here, so the first Checks call fills the list and this loop adds nothing.
             foreach (var item in from x in items where !string.IsNullOrWhiteSpace(x.Check) select x)
             {
                 if (!Checks.Contains(item.Check))
