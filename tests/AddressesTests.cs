@@ -6,7 +6,7 @@ using Xunit;
 namespace CMSMobile.Tests
 {
     /// <summary>
-    /// Job 16: addresses.
+    /// Addresses.
     /// </summary>
     public class AddressesTests
     {

@@ -8,7 +8,7 @@ using Xunit;
 namespace CMSMobile.Tests
 {
     /// <summary>
-    /// Jobs 7 and 8: the daily reports list and the tabbed report editor.
+    /// The daily reports list and the tabbed report editor.
     /// </summary>
     public class DailyReportTests
     {

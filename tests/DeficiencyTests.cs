@@ -6,7 +6,7 @@ using Xunit;
 namespace CMSMobile.Tests
 {
     /// <summary>
-    /// Jobs 9 and 10: the deficiencies list and the deficiency editor.
+    /// The deficiencies list and the deficiency editor.
     /// </summary>
     public class DeficiencyTests
     {

@@ -11,7 +11,7 @@ using Xunit;
 namespace CMSMobile.Tests
 {
     /// <summary>
-    /// Job 5: download.
+    /// Download.
     /// </summary>
     public class DownloadTests
     {

@@ -6,7 +6,7 @@ using Xunit;
 namespace CMSMobile.Tests
 {
     /// <summary>
-    /// Job 12: drawings.
+    /// Drawings.
     /// </summary>
     public class DrawingTests
     {

@@ -5,7 +5,7 @@ using Xunit;
 namespace CMSMobile.Tests
 {
     /// <summary>
-    /// Job 19: the employee picker. No page of the app opens it, so the test opens it as a caller
+    /// The employee picker. No page of the app opens it, so the test opens it as a caller
     /// would: pushed on the navigation, with a handler for EmployeeSelected.
     /// </summary>
     public class EmployeePickerTests

@@ -7,7 +7,7 @@ using Xunit;
 namespace CMSMobile.Tests
 {
     /// <summary>
-    /// Jobs 3 and 4: the information page, and the update check of the main page.
+    /// The information page, and the update check of the main page.
     /// </summary>
     public class InformationTests
     {

@@ -8,7 +8,7 @@ using Xunit;
 namespace CMSMobile.Tests
 {
     /// <summary>
-    /// Jobs 18 and 1: the project saved at exit and offered at the next start.
+    /// The project saved at exit and offered at the next start.
     /// </summary>
     public class LocalStoreTests
     {

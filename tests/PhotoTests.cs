@@ -7,7 +7,7 @@ using Xunit;
 namespace CMSMobile.Tests
 {
     /// <summary>
-    /// Job 11: photos.
+    /// Photos.
     /// </summary>
     public class PhotoTests
     {

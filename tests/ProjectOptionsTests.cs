@@ -7,7 +7,7 @@ using Xunit;
 namespace CMSMobile.Tests
 {
     /// <summary>
-    /// Job 17: project options (WBS items and machines).
+    /// Project options (WBS items and machines).
     /// </summary>
     public class ProjectOptionsTests
     {

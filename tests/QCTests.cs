@@ -5,7 +5,7 @@ using Xunit;
 namespace CMSMobile.Tests
 {
     /// <summary>
-    /// Jobs 13 to 15: QC lists, the QC list editor and the pivot table.
+    /// QC lists, the QC list editor and the pivot table.
     /// </summary>
     public class QCTests
     {

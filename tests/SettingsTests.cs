@@ -6,7 +6,7 @@ using Xunit;
 namespace CMSMobile.Tests
 {
     /// <summary>
-    /// Job 2: settings.
+    /// Settings.
     /// </summary>
     public class SettingsTests
     {

@@ -3,7 +3,7 @@ using Xunit;
 namespace CMSMobile.Tests
 {
     /// <summary>
-    /// Job 1: the start.
+    /// The start.
     /// </summary>
     public class StartTests
     {

@@ -8,7 +8,7 @@ using Xunit;
 namespace CMSMobile.Tests
 {
     /// <summary>
-    /// Job 6: upload.
+    /// Upload.
     /// </summary>
     public class UploadTests
     {

@@ -5,7 +5,7 @@ using Xunit;
 namespace CMSMobile.Tests
 {
     /// <summary>
-    /// Job 8, its weather part: the weather of a daily report's day looked up by town.
+    /// The weather of a daily report's day looked up by town.
     /// </summary>
     public class WeatherTests
     {
